@@ -1,0 +1,16 @@
+namespace ModelBrowser.ViewModels
+{
+    public enum TreeScope
+    {
+        Project,
+        View,
+        Selection
+    }
+
+    public enum TreeType
+    {
+        All,
+        Model,
+        Annotation
+    }
+}

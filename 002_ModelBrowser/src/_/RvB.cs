@@ -1,0 +1,257 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
+using System.Net.NetworkInformation;
+using System.Reflection;
+using System.Resources;
+using System.Runtime.CompilerServices;
+using System.Runtime.Versioning;
+using System.Security.Cryptography;
+using System.Windows;
+using System.Windows.Documents;
+using System.Windows.Markup;
+using System.Windows.Navigation;
+
+
+namespace 퐱;
+
+#region Globals
+
+public class BrowserState {
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private 퐕 mode;
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private 푥 kind;
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private int index1;
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private int index2;
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private int index3;
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private int index4;
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private int index5;
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private int index6;
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private int index7;
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private string text;
+
+    public 퐕 GetMode() {
+        return this.mode;
+    }
+
+    public void SetMode(퐕 d) {
+        this.mode = d;
+    }
+
+    public 푥 GetKind() {
+        return this.kind;
+    }
+
+    public void SetKind(푥 d) {
+        this.kind = d;
+    }
+
+    public int GetIndex1() {
+        return this.index1;
+    }
+
+    public void SetIndex1(int d) {
+        this.index1 = d;
+    }
+
+    public int GetIndex2() {
+        return this.index2;
+    }
+
+    public void SetIndex2(int d) {
+        this.index2 = d;
+    }
+
+    public int GetIndex3() {
+        return this.index3;
+    }
+
+    public void SetIndex3(int d) {
+        this.index3 = d;
+    }
+
+    public int GetIndex4() {
+        return this.index4;
+    }
+
+    public void SetIndex4(int d) {
+        this.index4 = d;
+    }
+
+    public int GetIndex5() {
+        return this.index5;
+    }
+
+    public void SetIndex5(int d) {
+        this.index5 = d;
+    }
+
+    public int GetIndex6() {
+        return this.index6;
+    }
+
+    public void SetIndex6(int d) {
+        this.index6 = d;
+    }
+
+    public int GetIndex7() {
+        return this.index7;
+    }
+
+    public void SetIndex7(int d) {
+        this.index7 = d;
+    }
+
+    public string GetText() {
+        return this.text;
+    }
+
+    public void SetText(string d) {
+        this.text = d;
+    }
+
+    public void Reset() {
+        this.SetMode(퐕.퐴퐇);
+        this.SetKind(푥.퐴퐜);
+        this.SetIndex1(-1);
+        this.SetIndex2(-1);
+        this.SetIndex3(-1);
+        this.SetIndex4(-1);
+        this.SetIndex5(-1);
+        this.SetIndex6(-1);
+        this.SetIndex7(-1);
+        this.SetText(a.af.퐣());
+    }
+
+    public BrowserState() {
+        this.SetMode(퐕.퐴퐇);
+        this.SetKind(푥.퐴퐜);
+        this.SetIndex1(-1);
+        this.SetIndex2(-1);
+        this.SetIndex3(-1);
+        this.SetIndex4(-1);
+        this.SetIndex5(-1);
+        this.SetIndex6(-1);
+        this.SetIndex7(-1);
+        this.SetText(a.af.퐣());
+    }
+}
+
+public class NotifyPropertyChangedBase : INotifyPropertyChanged {
+    public event PropertyChangedEventHandler PropertyChanged;
+
+    protected void OnPropertyChanged([CallerMemberName] string propertyName = null) {
+        PropertyChangedEventHandler handler = this.PropertyChanged;
+        handler?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+    }
+}
+#endregion
+
+#region Source
+
+[GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
+[DebuggerNonUserCode]
+internal class Resources {
+    private static ResourceManager resourceMan;
+
+    private static CultureInfo resourceCulture;
+
+    [EditorBrowsable(EditorBrowsableState.Advanced)]
+    internal static ResourceManager ResourceManager {
+        get {
+            bool flag = Resources.resourceMan == null;
+            if (flag) {
+                Resources.resourceMan = new ResourceManager("퐱.푙", typeof(Resources).Assembly);
+            }
+
+            return Resources.resourceMan;
+        }
+    }
+
+    [EditorBrowsable(EditorBrowsableState.Advanced)]
+    internal static CultureInfo Culture {
+        get {
+            return Resources.resourceCulture;
+        }
+        set {
+            Resources.resourceCulture = value;
+        }
+    }
+
+    internal Resources() {
+    }
+}
+#endregion
+
+#region RvB_OPER
+
+public class InfoWindow : Window, IComponentConnector {
+    private bool contentLoaded;
+
+    public InfoWindow() {
+        this.InitializeComponent();
+    }
+
+    private void Hyperlink_RequestNavigate(object d, RequestNavigateEventArgs e) {
+        폵.푂(e.Uri.ToString());
+    }
+
+    [DebuggerNonUserCode]
+    [GeneratedCode("PresentationBuildTasks", "8.0.6.0")]
+    public void InitializeComponent() {
+        bool flag = this.contentLoaded;
+        if (!flag) {
+            this.contentLoaded = true;
+            Uri resourceLocator = new Uri(a.af.퐴폳(), UriKind.Relative);
+            Application.LoadComponent(this, resourceLocator);
+        }
+    }
+
+    [DebuggerNonUserCode]
+    [GeneratedCode("PresentationBuildTasks", "8.0.6.0")]
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    void IComponentConnector.Connect(int d, object e) {
+        switch (d) {
+            case 1: {
+                    ((Hyperlink)e).RequestNavigate += this.Hyperlink_RequestNavigate;
+                    break;
+                }
+            case 2: {
+                    ((Hyperlink)e).RequestNavigate += this.Hyperlink_RequestNavigate;
+                    break;
+                }
+            case 3: {
+                    ((Hyperlink)e).RequestNavigate += this.Hyperlink_RequestNavigate;
+                    break;
+                }
+            default: {
+                    this.contentLoaded = true;
+                    break;
+                }
+        }
+    }
+}
+#endregion
