@@ -1313,7 +1313,7 @@ namespace ModelBrowser
             {
                 Viewport vp = elem as Viewport;
                 View v = doc.GetElement(vp.ViewId) as View;
-                uglyName = v.ViewType.ToString().AddSpacesToSentence(true) + ": " + v.Name.Trim();
+                uglyName = Utils.AddSpacesToSentence(v.ViewType.ToString(), true) + ": " + v.Name.Trim();
             }
             else if(className == "ScheduleSheetInstance")
             {

@@ -32,6 +32,10 @@ namespace ModelBrowser.Components
         {
             File.WriteAllText(App.licFilePath, subscr_id);
         }
+        public static void LogIgnoredUpdate(string version)
+        {
+            File.WriteAllText(App.roamingAppDataFolderPath + "\\ignored_update_" + App.productFamily + "_" + App.intendedVersion + ".txt", version);
+        }
 
         public static string GetSubscrId(string intendedVersion)
         {

@@ -1,5 +1,4 @@
 using ModelBrowser.Components;
-using ModelBrowser.Model;
 
 namespace ModelBrowser.ViewModels
 {
