@@ -131,13 +131,28 @@ namespace Autodesk.Revit.DB
         public void SetParameter(BuiltInParameter parameter, object value) { parameters[parameter] = value; }
         public void SetParameter(string name, object value) { parameters[name] = value; }
 
-        /// <summary>The type parameters follow the element's type unless they were set.</summary>
+        /// <summary>
+        /// The parameters that every element of a kind has follow the model unless they were set: the
+        /// type, the type name, a sheet's guide grid and the sheet that a view is placed on.
+        /// </summary>
         public Parameter get_Parameter(BuiltInParameter parameter)
         {
             if (parameters.TryGetValue(parameter, out object value)) return new Parameter(doc, value);
-            Element type = this is ElementType ? this : doc?.GetElement(TypeId);
-            if (parameter == BuiltInParameter.ELEM_TYPE_PARAM && !(this is ElementType)) return new Parameter(doc, TypeId);
-            if (parameter == BuiltInParameter.ALL_MODEL_TYPE_NAME && type != null) return new Parameter(doc, type.Name);
+            switch (parameter)
+            {
+                case BuiltInParameter.ELEM_TYPE_PARAM when !(this is ElementType):
+                    return new Parameter(doc, TypeId);
+                case BuiltInParameter.ALL_MODEL_TYPE_NAME when (this is ElementType ? this : doc.GetElement(TypeId)) is Element type:
+                    return new Parameter(doc, type.Name);
+                case BuiltInParameter.SHEET_GUIDE_GRID when this is ViewSheet:
+                    return new Parameter(doc, ElementId.InvalidElementId);
+                case BuiltInParameter.VIEWPORT_SHEET_NAME when this is View:
+                case BuiltInParameter.VIEWPORT_SHEET_NUMBER when this is View:
+                    Viewport placed = doc.Elements.OfType<Viewport>().FirstOrDefault(vp => vp.ViewId == Id);
+                    Element sheet = placed == null ? null : doc.GetElement(placed.OwnerViewId);
+                    BuiltInParameter sheetParameter = parameter == BuiltInParameter.VIEWPORT_SHEET_NAME ? BuiltInParameter.SHEET_NAME : BuiltInParameter.SHEET_NUMBER;
+                    return new Parameter(doc, sheet?.get_Parameter(sheetParameter)?.AsString());
+            }
             return null;
         }
 
