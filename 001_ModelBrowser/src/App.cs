@@ -1640,7 +1640,7 @@ namespace ModelBrowser
             eInfo.CatName = docData.viewRefNodeName;
             eInfo.CatId = docData.viewRefNodeId;
             eInfo.FamName = eInfo.CatName;
-            eInfo.FamId = (eInfo.CatName + eInfo.FamName).GetHashCode() * idMultiplier;
+            eInfo.FamId = docData.viewRefFamNodeId;
             if(vFamily == ViewFamily.Elevation)
             {
                 eInfo.TypeName = "Elevation Markers";
