@@ -341,6 +341,12 @@ namespace ModelBrowser.Components
                     }
 
                 }
+                catch (WebException e) when (e.Response is HttpWebResponse response)
+                {
+                    // The server answered, with an error status such as 404 for an unknown key: the
+                    // callers read that status, so it is handed on and not retried.
+                    return new RetriedResponse(new StreamReader(response.GetResponseStream()).ReadToEnd(), response.StatusCode);
+                }
                 catch (Exception)
                 {
                     Thread.Sleep(1000 * currentRetry);
