@@ -25,7 +25,8 @@ namespace Autodesk.Revit.DB
     public enum CategoryType { Model, Annotation, Invalid }
     public enum DisplayUnitType { DUT_MILLIMETERS }
     public enum ViewFamily { Elevation, Section, Detail, ThreeDimensional }
-    public enum ViewType { Legend, Schedule, ColumnSchedule, PanelSchedule, Report, CostReport, LoadsReport, PresureLossReport }
+    /// <summary>FloorPlan and DrawingSheet are the kinds that a host's plain views and sheets take.</summary>
+    public enum ViewType { FloorPlan, DrawingSheet, Legend, Schedule, ColumnSchedule, PanelSchedule, Report, CostReport, LoadsReport, PresureLossReport }
     public enum WorksetKind { UserWorkset, ViewWorkset }
 
     public class ElementId
@@ -249,6 +250,7 @@ namespace Autodesk.Revit.DB
     }
     public class ViewSheet : View
     {
+        public ViewSheet() { ViewType = ViewType.DrawingSheet; }
         /// <summary>The views of the viewports that stand on this sheet.</summary>
         public ICollection<ElementId> GetAllPlacedViews() =>
             doc.Elements.OfType<Viewport>().Where(vp => vp.OwnerViewId == Id).Select(vp => vp.ViewId).ToList();

@@ -22,6 +22,8 @@ namespace RevitHost
             XElement addIn = XDocument.Load(manifestPath).Root.Element("AddIn");
             string assemblyPath = Path.Combine(Path.GetDirectoryName(manifestPath), addIn.Element("Assembly").Value);
 
+            // Revit is a WPF application, so pack:// URIs, such as the button images', are known there.
+            if (!UriParser.IsKnownScheme("pack")) UriParser.Register(new GenericUriParser(GenericUriParserOptions.GenericAuthority), "pack", -1);
             var app = new Application("2021");
             var uiApp = new UIApplication(app);
             var uiControlledApp = new UIControlledApplication(uiApp);
@@ -60,7 +62,7 @@ namespace RevitHost
             }
         }
 
-        /// <summary>Walls with their type and level, a door, a legend view and a sheet that shows it.</summary>
+        /// <summary>Walls with their type and level, a door, a floor plan and a sheet that shows it.</summary>
         static Document OpenDocument(Application app)
         {
             var doc = new Document(app, "Sample Project", "Sample Project.rvt");
@@ -93,12 +95,12 @@ namespace RevitHost
             FamilySymbol doorType = doc.Add(new FamilySymbol { Name = "0915 x 2134mm", FamilyName = doorFamily.Name, Family = doorFamily, Category = doors });
             doc.Add(new FamilyInstance { Name = doorType.Name, Category = doors, TypeId = doorType.Id, LevelId = level.Id, CreatedPhaseId = phase.Id, Location = new Location() });
 
-            View legend = doc.Add(new View { Name = "Wall Types", Category = views, ViewType = ViewType.Legend });
+            View plan = doc.Add(new View { Name = "Level 1", Category = views, ViewType = ViewType.FloorPlan });
             ViewSheet sheet = doc.Add(new ViewSheet { Name = "Plans", Category = sheets });
             sheet.SetParameter(BuiltInParameter.SHEET_NUMBER, "A101");
             sheet.SetParameter(BuiltInParameter.SHEET_NAME, "Plans");
-            doc.Add(new Viewport { Category = viewports, ViewId = legend.Id, OwnerViewId = sheet.Id });
-            doc.ActiveView = legend;
+            doc.Add(new Viewport { Name = "Title w Line", Category = viewports, ViewId = plan.Id, OwnerViewId = sheet.Id });
+            doc.ActiveView = plan;
             return doc;
         }
     }
