@@ -345,7 +345,10 @@ namespace ModelBrowser.Components
                 {
                     // The server answered, with an error status such as 404 for an unknown key: the
                     // callers read that status, so it is handed on and not retried.
-                    return new RetriedResponse(new StreamReader(response.GetResponseStream()).ReadToEnd(), response.StatusCode);
+                    using (response)
+                    {
+                        return new RetriedResponse(new StreamReader(response.GetResponseStream()).ReadToEnd(), response.StatusCode);
+                    }
                 }
                 catch (Exception)
                 {
