@@ -491,6 +491,8 @@ namespace ModelBrowser
                 else
                 {
                     docData.NeedRescan = false;
+                    ActiveDocHasOptions = docData.DesignOptionData.Count > 1;
+                    ActiveDocHasFilters = docData.FilterData.Count > 1;
                 }
             }
 

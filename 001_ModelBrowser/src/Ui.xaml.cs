@@ -153,7 +153,7 @@ namespace ModelBrowser
             ModelBrowser.Forms.FormProgress progForm = null;
             if (filter.FilterId != -1)
             {
-                pFilter = _doc.GetElement(new ElementId(filter.FilterId)) as ParameterFilterElement;
+                pFilter = App.activeDocument.GetElement(new ElementId(filter.FilterId)) as ParameterFilterElement;
                 int count = 20;
                 progForm = App.ShowProgressForm("Filtering Elements - Can be slow in big models", count + 1);
                 // Advance the progress bar in 20 roughly equal steps across the instance count.
@@ -300,7 +300,7 @@ namespace ModelBrowser
                             node.Id,
                             currentFilter,
                             pFilter,
-                            _doc
+                            App.activeDocument
                     ))
                     {
                         return false;
@@ -860,7 +860,10 @@ namespace ModelBrowser
         private void clearFiltersButton_Click(object sender, RoutedEventArgs e)
         {
             filter.Reset();
+            projectRadioButton.IsChecked = true;
+            allTypesRadioButton.IsChecked = true;
             searchTextBox.Text = "<Type here to search>";
+            textCleared = false;
 
             // Each model has to contain an entry with id -1 for "no filter", or First throws.
             // Resetting the combo boxes here raises their SelectionChanged handlers, which bring

@@ -84,11 +84,8 @@ namespace ModelBrowser.DataModels
                     OnPropertyChanged();
 
                     //deselect all other we save time from searching all
-                    if (_isSelected && App.selectedNode != null)
+                    if (_isSelected && App.selectedNode != null && App.selectedNode != this)
                     {
-                        // The node being selected must already be in App.selectedNode for this to
-                        // clear the previous one. If App.selectedNode is this node, the call is a
-                        // no-op because its value is already true.
                         App.selectedNode.IsSelected = false;
                     }
                 }
