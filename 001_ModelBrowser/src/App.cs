@@ -2763,7 +2763,7 @@ private static ObservableCollection<WorksetItem> GetWorksetData(Document doc)
                     if (!ActiveDocHasFilters)
                     {
                         ActiveDocHasFilters = true;
-                        m_MyForm._dataContext.DocHasFilters = true;
+                        if (m_MyForm != null) m_MyForm._dataContext.DocHasFilters = true;
                     }
                     stringEventHandler.Raise("AddFilter");
                 }
@@ -2824,7 +2824,7 @@ private static ObservableCollection<WorksetItem> GetWorksetData(Document doc)
                     if (ActiveDocHasFilters && removedFilterIdInts.Count == listSize)
                     {
                         ActiveDocHasFilters = false;
-                        m_MyForm._dataContext.DocHasFilters = false;
+                        if (m_MyForm != null) m_MyForm._dataContext.DocHasFilters = false;
                     }
                     stringEventHandler.Raise("RemoveFilter");
                 }
