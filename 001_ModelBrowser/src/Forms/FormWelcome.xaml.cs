@@ -57,6 +57,7 @@ namespace ModelBrowser.Forms
             if (resp.StringResponse == Utils.errorStr)
             {
                 Utils.DomainOfflineAlert(App.subscrId, "Apply License Key", "Connection failed");
+                return;
             }
             string respStr = resp.StringResponse;
             if (respStr.Contains("LICENSE KEY NOT FOUND"))
