@@ -22,8 +22,6 @@ namespace RevitHost
             XElement addIn = XDocument.Load(manifestPath).Root.Element("AddIn");
             string assemblyPath = Path.Combine(Path.GetDirectoryName(manifestPath), addIn.Element("Assembly").Value);
 
-            // Revit is a WPF application, so pack:// URIs, such as the button images', are known there.
-            if (!UriParser.IsKnownScheme("pack")) UriParser.Register(new GenericUriParser(GenericUriParserOptions.GenericAuthority), "pack", -1);
             var app = new Application("2021");
             var uiApp = new UIApplication(app);
             var uiControlledApp = new UIControlledApplication(uiApp);
@@ -31,6 +29,7 @@ namespace RevitHost
             {
                 Type appType = Assembly.LoadFrom(assemblyPath).GetType(addIn.Element("FullClassName").Value, true);
                 var addInApp = (IExternalApplication)Activator.CreateInstance(appType);
+                SetUpWpf();
                 Console.WriteLine("OnStartup: " + addInApp.OnStartup(uiControlledApp));
 
                 Document doc = OpenDocument(app);
@@ -60,6 +59,12 @@ namespace RevitHost
                 Console.WriteLine("Stopped: " + e.GetBaseException().Message);
                 return 1;
             }
+        }
+
+        /// <summary>Revit's process has WPF's Application set up, so pack:// URIs, such as the button images', resolve there.</summary>
+        static void SetUpWpf()
+        {
+            new System.Windows.Application { ShutdownMode = System.Windows.ShutdownMode.OnExplicitShutdown };
         }
 
         /// <summary>Walls with their type and level, a door, a floor plan and a sheet that shows it.</summary>
