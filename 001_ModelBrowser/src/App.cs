@@ -1105,9 +1105,9 @@ namespace ModelBrowser
 
         public static int GetLevelIdInt(Element elem)
         {
-            // When LevelId is null, the "Base Level" parameter is used if the element has one.
-            // Otherwise the result stays -2.
-            int levelId = elem.LevelId != null ? (int)elem.LevelId.IntegerValue : -2;
+            // When LevelId is null or invalid, the "Base Level" parameter is used if the element
+            // has one. Otherwise the result stays -2.
+            int levelId = elem.LevelId != null && elem.LevelId != ElementId.InvalidElementId ? (int)elem.LevelId.IntegerValue : -2;
             if (levelId == -2)
             {
                 Parameter baseLevelParam = elem.LookupParameter("Base Level");
@@ -1915,71 +1915,77 @@ namespace ModelBrowser
             requiredElemsCount = 0;
             int counter = 0;
 
-            foreach (var elem in collector)
+            // The progress window is closed even when an element throws while it is added.
+            try
             {
-                counter++;
-                AddNewElem(doc, elem, docData, true);
-                if (m_ProgressForm != null && counter - subStep > stepSize)
+                foreach (var elem in collector)
                 {
-                    m_ProgressForm.Increment();
-                    subStep = counter;
+                    counter++;
+                    AddNewElem(doc, elem, docData, true);
+                    if (m_ProgressForm != null && counter - subStep > stepSize)
+                    {
+                        m_ProgressForm.Increment();
+                        subStep = counter;
+                    }
                 }
-            }
 
-            //if version, scheduleIds (earlier than 2018)
-            if (versionNumber < 2018)
-            {
-                foreach (ElementId eid in scheduleIds)
+                //if version, scheduleIds (earlier than 2018)
+                if (versionNumber < 2018)
                 {
-                    Element elem = doc.GetElement(eid);
-                    int elemId = elem.Id.IntegerValue;
-                    string className = elem.GetType().Name;
-                    ElemInfo eInfo = new ElemInfo
+                    foreach (ElementId eid in scheduleIds)
                     {
-                        Elem = elem,
-                        Id = elemId,
-                        Name = elem.Name,
-                        CatName = "Schedules",
-                        CatId = (int)BuiltInCategory.OST_Schedules,
-                        ClassName = className
-                    };
-                    if (ElemIsRequired(elem, eInfo.CatName, doc))
-                    {
-                        requiredElemsCount++;
-                        ElementType elemType = doc.GetElement(elem.GetTypeId()) as ElementType;
-                        if (elemType != null)
+                        Element elem = doc.GetElement(eid);
+                        int elemId = elem.Id.IntegerValue;
+                        string className = elem.GetType().Name;
+                        ElemInfo eInfo = new ElemInfo
                         {
-                            eInfo.TypeName = elem.get_Parameter(BuiltInParameter.ELEM_TYPE_PARAM).AsValueString();
-                            eInfo.TypeId = elemType.Id.IntegerValue;
-                            eInfo.FamName = elemType.FamilyName;
-
-                            FamilySymbol familySymbol = elemType as FamilySymbol;
-                            if (familySymbol != null)
+                            Elem = elem,
+                            Id = elemId,
+                            Name = elem.Name,
+                            CatName = "Schedules",
+                            CatId = (int)BuiltInCategory.OST_Schedules,
+                            ClassName = className
+                        };
+                        if (ElemIsRequired(elem, eInfo.CatName, doc))
+                        {
+                            requiredElemsCount++;
+                            ElementType elemType = doc.GetElement(elem.GetTypeId()) as ElementType;
+                            if (elemType != null)
                             {
-                                Family fam = familySymbol.Family;
-                                eInfo.FamName = fam.Name;
-                                eInfo.FamId = fam.Id.IntegerValue;
+                                eInfo.TypeName = elem.get_Parameter(BuiltInParameter.ELEM_TYPE_PARAM).AsValueString();
+                                eInfo.TypeId = elemType.Id.IntegerValue;
+                                eInfo.FamName = elemType.FamilyName;
+
+                                FamilySymbol familySymbol = elemType as FamilySymbol;
+                                if (familySymbol != null)
+                                {
+                                    Family fam = familySymbol.Family;
+                                    eInfo.FamName = fam.Name;
+                                    eInfo.FamId = fam.Id.IntegerValue;
+                                }
                             }
+
+                            bool isSpatialElem = false;
+                            eInfo.Name = GetBestElemName(eInfo, doc, out isSpatialElem);
+                            ElemNode eNode = ElemNodeWithFilterProperties(eInfo, doc, docData);
+                            eNode.ParentId = GetParentIdsFromCat(eInfo, eNode, doc, docData, isSpatialElem);
+
+                            docData.AddNode(eNode);
+                            docData.instanceNodeDict[elemId] = eNode;
+
+                            LogOnSheetInfo(elem, className, eInfo, eNode, doc, docData);
                         }
 
-                        bool isSpatialElem = false;
-                        eInfo.Name = GetBestElemName(eInfo, doc, out isSpatialElem);
-                        ElemNode eNode = ElemNodeWithFilterProperties(eInfo, doc, docData);
-                        eNode.ParentId = GetParentIdsFromCat(eInfo, eNode, doc, docData, isSpatialElem);
-
-                        docData.AddNode(eNode);
-                        docData.instanceNodeDict[elemId] = eNode;
-
-                        LogOnSheetInfo(elem, className, eInfo, eNode, doc, docData);
                     }
-
                 }
             }
-
-            if (m_ProgressForm != null)
+            finally
             {
-                m_ProgressForm.Close();
-                m_ProgressForm = null;
+                if (m_ProgressForm != null)
+                {
+                    m_ProgressForm.Close();
+                    m_ProgressForm = null;
+                }
             }
         }
 
@@ -2820,7 +2826,7 @@ private static ObservableCollection<WorksetItem> GetWorksetData(Document doc)
                     // FilterData holds one "<None>" entry plus one entry per filter. When every
                     // real filter has been removed, the document is marked as having none. For
                     // example, 3 entries minus 1 gives 2 removals needed.
-                    int listSize = docDict[activeDocTitle].FilterData.Count - 1;
+                    int listSize = docData.FilterData.Count - 1;
                     if (ActiveDocHasFilters && removedFilterIdInts.Count == listSize)
                     {
                         ActiveDocHasFilters = false;
@@ -2848,7 +2854,8 @@ private static ObservableCollection<WorksetItem> GetWorksetData(Document doc)
         public static bool WorksetsChanged(Document doc, DocumentData docData)
         {
             // Without a cached workset table, the document was not workshared when it was scanned,
-            // so there is nothing to compare against.
+            // so there is nothing to compare against. Names are compared with the workset list
+            // stored at the scan, because the cached table is the live one.
             if (docData.wTable == null) return false;
             var currentWorksets = new FilteredWorksetCollector(doc).OfKind(WorksetKind.UserWorkset).GetWorksetIterator();
             int worksetCount = 0;
@@ -2857,7 +2864,7 @@ private static ObservableCollection<WorksetItem> GetWorksetData(Document doc)
                 worksetCount++;
                 var currentWset = currentWorksets.Current;
                 string oldName = currentWset.Name;
-                var oldWset = docData.wTable.GetWorkset(currentWset.Id);
+                var oldWset = docData.WorksetData.FirstOrDefault(x => x.Id == currentWset.Id.IntegerValue);
                 if (oldWset == null) return true;
                 if (oldWset.Name != oldName) return true;
             }

@@ -136,8 +136,8 @@ namespace ModelBrowser
                             break;
                         }
                     }
-                    // Shown after the loop whether or not a sheet was found.
-                    System.Windows.MessageBox.Show("No good view found");
+                    // Shown only when no sheet uses the guide grid.
+                    if (myView == null) System.Windows.MessageBox.Show("No good view found");
                 }
                 else
                 {

@@ -419,11 +419,12 @@ namespace ModelBrowser
 
             // After a filter pass, the first mouse move scrolls back to the last selected item,
             // because the refresh may have collapsed or moved it. Any pending scroll for an
-            // expanded item is then dropped.
+            // expanded item is then dropped, with its layout handler.
             if ((justFilteredTree) && (selectedTreeItem != null))
             {
                 selectedTreeItem.BringIntoView();
                 justFilteredTree = false;
+                if (expandedTreeItem != null) expandedTreeItem.LayoutUpdated -= TreeItem_LayoutUpdated;
                 expandedTreeItem = null;
 
             }

@@ -269,7 +269,7 @@ namespace ModelBrowser.Components
             };
             ElemNode catNode = null;
             docData.nodeByIdDict.TryGetValue(catId, out catNode);
-            if (catNode == null) { catNode = AddCustomCatNode(catName, docData, false); }
+            if (catNode == null) { catNode = AddCustomCatNode(catName, docData, false); fNode.ParentId = catNode.Id; }
             docData.AddNode(fNode);
             docData.famNodeDict[famId] = fNode;
             // Keyed by family name alone, and AddTypeNode resolves parents through this map, so

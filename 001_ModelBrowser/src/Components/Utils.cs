@@ -314,7 +314,7 @@ namespace ModelBrowser.Components
             for (int i = 1; i < text.Length; i++)
             {
                 if (char.IsUpper(text[i]))
-                    if ((text[i - 1] != ' ' && !char.IsUpper(text[i - 1])))
+                    if ((text[i - 1] != ' ' && (!preserveAcronyms || !char.IsUpper(text[i - 1]))))
                         newText.Append(' ');
                 newText.Append(text[i]);
             }

@@ -47,7 +47,7 @@ namespace ModelBrowser.Forms
             if (App.scanningFamilies)
             {
                 Top = Owner.Top + ((Owner.Height - ActualHeight) / 2);
-                Left = Owner.Left + ((Owner.Width - ActualWidth));
+                Left = Owner.Left + ((Owner.Width - ActualWidth) / 2);
             }
         }
     }

@@ -24,8 +24,7 @@ namespace ModelBrowser.ViewModels
         public ObservableCollection<CreatorItem> CreatorCollection
         {
             get { return _creatorCollection; }
-            // Raises no PropertyChanged, so a binding does not see a replaced collection.
-            set { if (value != _creatorCollection) { _creatorCollection = value; } }
+            set { if (value != _creatorCollection) { _creatorCollection = value; OnPropertyChanged("CreatorCollection"); } }
         }
         public CreatorItem SelectedItem
         {

@@ -24,8 +24,7 @@ namespace ModelBrowser.ViewModels
         public ObservableCollection<EditorItem> EditorCollection
         {
             get { return _editorCollection; }
-            // Raises no PropertyChanged, so a binding does not see a replaced collection.
-            set { if (value != _editorCollection) { _editorCollection = value; } }
+            set { if (value != _editorCollection) { _editorCollection = value; OnPropertyChanged("EditorCollection"); } }
         }
         public EditorItem SelectedItem
         {

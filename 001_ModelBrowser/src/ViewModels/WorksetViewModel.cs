@@ -24,8 +24,7 @@ namespace ModelBrowser.ViewModels
         public ObservableCollection<WorksetItem> WorksetCollection
         {
             get { return _worksetCollection; }
-            // Raises no PropertyChanged, so a binding does not see a replaced collection.
-            set { if (value != _worksetCollection) { _worksetCollection = value; } }
+            set { if (value != _worksetCollection) { _worksetCollection = value; OnPropertyChanged("WorksetCollection"); } }
         }
         public WorksetItem SelectedItem
         {
