@@ -149,7 +149,9 @@ namespace ModelBrowser
                         if (myView.ViewType == ViewType.Legend)
                         {
                             // Stays subscribed until the legend handler sees the no-good-view
-                            // dialog and unsubscribes itself.
+                            // dialog and unsubscribes itself. An earlier subscription that never
+                            // saw it is removed first, so only one stays.
+                            uiapp.DialogBoxShowing -= new EventHandler<DialogBoxShowingEventArgs>(LegendDialogBoxHandler);
                             uiapp.DialogBoxShowing += new EventHandler<DialogBoxShowingEventArgs>(LegendDialogBoxHandler);
                         }
                     }

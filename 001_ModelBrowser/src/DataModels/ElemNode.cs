@@ -217,14 +217,14 @@ namespace ModelBrowser.DataModels
         /// Loops through node children and sets the node IsChecked based on children state.
         /// Only visible children with a non-zero count are considered.
         /// If all considered children are checked, node is set to true
-        /// If no considered children are checked, node is set to false
-        /// Otherwise (including when no children are considered) set to null
+        /// If no considered children are checked, or none are considered, node is set to false
+        /// Otherwise set to null
         /// </summary>
         /// <param name="node"></param>
         public static void VerifyCheckState(ElemNode node)
         {            
-            // Children with a zero count or hidden are skipped. When none remain, standard stays
-            // null and the node becomes indeterminate.
+            // Children with a zero count or hidden are skipped. When none remain, the node becomes
+            // unchecked.
             bool? standard = null;
             bool first = false;
             for (int i = 0; i < node.Children.Count; i++)
@@ -248,7 +248,7 @@ namespace ModelBrowser.DataModels
             }
             // Calling with updateChildren false keeps the roll-up from pushing the new state back
             // down. updateParent true continues the roll-up to the root.
-            node.SetIsChecked(standard, false, true);
+            node.SetIsChecked(first ? standard : false, false, true);
         }
 
         /// <summary>
@@ -284,8 +284,8 @@ namespace ModelBrowser.DataModels
                 }
             }
 
-            // Unlike VerifyCheckState, a node with no counted children becomes false here, not
-            // null. Setting IsChecked outside filtering runs the full cascade.
+            // As in VerifyCheckState, a node with no counted children becomes false. Setting
+            // IsChecked outside filtering runs the full cascade.
             node.IsChecked = first? standard : false;
             node.Count = RecursiveCount(node);
 

@@ -726,11 +726,11 @@ namespace ModelBrowser {
     }
 
     /// <summary>
-    /// When LevelId is missing (-2), the level is read from the named level parameter. It stays -2
-    /// when that parameter is absent too.
+    /// When LevelId is missing or invalid, the level is read from the named level parameter. It
+    /// stays -2 when that parameter is absent too.
     /// </summary>
     public static int GetLevelId(Element elem) {
-      int levelId = elem.LevelId != null ? elem.LevelId.IntegerValue : -2;
+      int levelId = elem.LevelId != null && elem.LevelId != ElementId.InvalidElementId ? elem.LevelId.IntegerValue : -2;
       if (levelId == -2) {
         Parameter levelParam = elem.LookupParameter(Strings.LevelParameterName());
         if (levelParam != null) {
@@ -1357,57 +1357,61 @@ namespace ModelBrowser {
       int stepSize = elementCount / steps;
       collectedCount = 0;
       int index = 0;
-      foreach (Element elem in collector) {
-        index++;
-        AddElement(doc, elem, tree, true);
-        if (progressWindow != null && index - lastStep > stepSize) {
-          progressWindow.Step();
-          lastStep = index;
-        }
-      }
-      // Older versions collect schedules separately in AddViews and add them here under the fixed
-      // schedules category id.
-      if (verN < 2018) {
-        foreach (ElementId scheduleId in scheduleIds_Legacy) {
-          Element schedule = doc.GetElement(scheduleId);
-          int id = schedule.Id.IntegerValue;
-          string className = schedule.GetType().Name;
-          ElemInfo info = new ElemInfo {
-            Element = schedule,
-            Id = id,
-            Name = schedule.Name,
-            CategoryName = Strings.SchedulesCategory(),
-            CategoryId = -2000573,
-            ClassName = className
-          };
-          if (!IsValidElement(schedule, info.CategoryName, doc)) {
-            continue;
+      // The progress window is closed even when an element throws while it is added.
+      try {
+        foreach (Element elem in collector) {
+          index++;
+          AddElement(doc, elem, tree, true);
+          if (progressWindow != null && index - lastStep > stepSize) {
+            progressWindow.Step();
+            lastStep = index;
           }
-          collectedCount++;
-          ElementType scheduleType = doc.GetElement(schedule.GetTypeId()) as ElementType;
-          if (scheduleType != null) {
-            info.TypeName = schedule.get_Parameter(BuiltInParameter.ELEM_FAMILY_AND_TYPE_PARAM).AsValueString();
-            info.TypeId = scheduleType.Id.IntegerValue;
-            info.FamilyName = scheduleType.FamilyName;
-            FamilySymbol symbol = scheduleType as FamilySymbol;
-            if (symbol != null) {
-              Family family = symbol.Family;
-              info.FamilyName = family.Name;
-              info.FamilyId = family.Id.IntegerValue;
+        }
+        // Older versions collect schedules separately in AddViews and add them here under the
+        // fixed schedules category id.
+        if (verN < 2018) {
+          foreach (ElementId scheduleId in scheduleIds_Legacy) {
+            Element schedule = doc.GetElement(scheduleId);
+            int id = schedule.Id.IntegerValue;
+            string className = schedule.GetType().Name;
+            ElemInfo info = new ElemInfo {
+              Element = schedule,
+              Id = id,
+              Name = schedule.Name,
+              CategoryName = Strings.SchedulesCategory(),
+              CategoryId = -2000573,
+              ClassName = className
+            };
+            if (!IsValidElement(schedule, info.CategoryName, doc)) {
+              continue;
             }
+            collectedCount++;
+            ElementType scheduleType = doc.GetElement(schedule.GetTypeId()) as ElementType;
+            if (scheduleType != null) {
+              info.TypeName = schedule.get_Parameter(BuiltInParameter.ELEM_FAMILY_AND_TYPE_PARAM).AsValueString();
+              info.TypeId = scheduleType.Id.IntegerValue;
+              info.FamilyName = scheduleType.FamilyName;
+              FamilySymbol symbol = scheduleType as FamilySymbol;
+              if (symbol != null) {
+                Family family = symbol.Family;
+                info.FamilyName = family.Name;
+                info.FamilyId = family.Id.IntegerValue;
+              }
+            }
+            bool isNumbered = false;
+            info.Name = GetDisplayName(info, doc, out isNumbered);
+            ElemNode node = CreateNode(info, doc, tree);
+            node.ParentId = AddParentNodes(info, node, doc, tree, isNumbered);
+            tree.AddNode(node);
+            tree.ElementNodes[id] = node;
+            RegisterSheetItems(schedule, className, info, node, doc, tree);
           }
-          bool isNumbered = false;
-          info.Name = GetDisplayName(info, doc, out isNumbered);
-          ElemNode node = CreateNode(info, doc, tree);
-          node.ParentId = AddParentNodes(info, node, doc, tree, isNumbered);
-          tree.AddNode(node);
-          tree.ElementNodes[id] = node;
-          RegisterSheetItems(schedule, className, info, node, doc, tree);
         }
-      }
-      if (progressWindow != null) {
-        progressWindow.Close();
-        progressWindow = null;
+      } finally {
+        if (progressWindow != null) {
+          progressWindow.Close();
+          progressWindow = null;
+        }
       }
     }
 
@@ -1948,7 +1952,7 @@ namespace ModelBrowser {
         }
         if (deletedFilterIds.Count > 0) {
           // Count minus one skips the leading "no filter" entry that GetFilters always puts first.
-          int filterCount = loadedTrees[_docID].Filters.Count - 1;
+          int filterCount = tree.Filters.Count - 1;
           if (hasFilters && deletedFilterIds.Count == filterCount) {
             hasFilters = false;
             RBrowser.ViewState.DocHasFilters = false;
@@ -1958,7 +1962,7 @@ namespace ModelBrowser {
       }
 
       // Workset creation or renaming arrives as an ordinary change. It is detected by comparing
-      // against the workset table that was cached when the tree was built.
+      // against the workset items that were stored when the tree was built.
       if (RBrowser != null && WorksetsChanged(doc, tree)) {
         if (RBrowser.cb_Re_Browse.IsChecked.GetValueOrDefault()) {
           return null;
@@ -1970,8 +1974,8 @@ namespace ModelBrowser {
     }
 
     /// <summary>
-    /// Returns true when a user workset is new or renamed compared with the cached table, or when
-    /// their number differs from the tree's workset items.
+    /// Returns true when a user workset is new or renamed compared with the tree's workset items
+    /// (the cached table is the live one), or when their number differs from them.
     /// </summary>
     public static bool WorksetsChanged(Autodesk.Revit.DB.Document doc, DocTree tree) {
       if (tree.WorksetTable == null) {
@@ -1983,7 +1987,7 @@ namespace ModelBrowser {
         count++;
         Workset workset = iterator.Current;
         string worksetName = workset.Name;
-        Workset known = tree.WorksetTable.GetWorkset(workset.Id);
+        WorksetItem known = tree.Worksets.FirstOrDefault(item => item.Id == workset.Id.IntegerValue);
         if (known == null) {
           return true;
         }

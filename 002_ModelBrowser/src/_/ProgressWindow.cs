@@ -48,7 +48,7 @@ namespace 퐱
             if (App.퐉)
             {
                 Top = Owner.Top + (Owner.Height - ActualHeight) / 2;
-                Left = Owner.Left + (Owner.Width - ActualWidth);
+                Left = Owner.Left + (Owner.Width - ActualWidth) / 2;
             }
         }
     }

@@ -22,6 +22,7 @@ namespace 퐱
 
         private class QueuedAction : IComparable<QueuedAction>
         {
+            private static long enqueued;
             private readonly Action action;
             private readonly DispatcherPriority priority;
             private readonly long order;
@@ -31,8 +32,8 @@ namespace 퐱
                 action = d;
                 priority = e;
                 // Earlier calls get larger values, so the max-heap pops older actions first among
-                // equal priorities (FIFO).
-                order = long.MaxValue - DateTime.UtcNow.Ticks;
+                // equal priorities (FIFO). A running count keeps calls within one clock tick apart.
+                order = long.MaxValue - ++enqueued;
             }
 
             public Action GetAction() => action;

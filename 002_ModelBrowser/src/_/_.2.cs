@@ -823,12 +823,14 @@ namespace 퐱
                 ParentId = num
             };
             ElemNode elemNode = null;
-            // If the category id is missing from the node table, a category node is created here.
-            // This happens after the group node's ParentId was already fixed to num, so it only
-            // helps when the recreated category hashes back to that same id.
+            // If the category id is missing from the node table, a category node is created here,
+            // and the group node is hung under its id.
             o.폾().TryGetValue(num, out elemNode);
             if (elemNode == null)
+            {
                 elemNode = AddCategoryNode(d, o, false);
+                item.ParentId = elemNode.Id;
+            }
             // The group must be added after its category exists, because 퐱(ElemNode) looks up the
             // parent by id.
             o.퐱(item);

@@ -419,6 +419,7 @@ namespace 퐱
                 {
                     퐰.BringIntoView();
                     퐴퐑 = false;
+                    if (퐤 != null) 퐤.LayoutUpdated -= ExpandedItem_LayoutUpdated;
                     퐤 = null;
                 }
 

@@ -287,7 +287,10 @@ namespace ModelBrowser.Components
       ElemNode catNode = null;
       docData.nodeByIdDict.TryGetValue(catId, out catNode);
       if (catNode == null)
+      {
         catNode = AddCustomCatNode(catName, docData, false);
+        famNode.ParentId = catNode.Id;
+      }
       docData.AddNode(famNode);
       docData.famNodeDict[famNodeId] = famNode;
       // Keyed by family name alone, so a repeated name overwrites the earlier id. AddTypeNode

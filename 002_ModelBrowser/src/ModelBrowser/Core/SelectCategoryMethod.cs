@@ -117,9 +117,8 @@ namespace ModelBrowser.Core
                             break;
                         }
                     }
-                    // This message appears even when a matching sheet was found, because the
-                    // loop's break does not skip it.
-                    MessageBox.Show(Strings.selectCategory_roomHasNoAssociatedSheet);
+                    // Shown only when no sheet matches.
+                    if (activeView == null) MessageBox.Show(Strings.selectCategory_roomHasNoAssociatedSheet);
                 }
                 else
                 {
@@ -133,7 +132,9 @@ namespace ModelBrowser.Core
                         if (ownerView.ViewType == ViewType.Legend)
                         {
                             // This handler removes itself after its first match, and it stays
-                            // attached until that message appears.
+                            // attached until that message appears. An earlier subscription that
+                            // never saw it is removed first, so only one stays.
+                            uiapp.DialogBoxShowing -= OnOwnerViewDialogBoxShowing;
                             uiapp.DialogBoxShowing += OnOwnerViewDialogBoxShowing;
                         }
                     }

@@ -289,7 +289,8 @@ namespace ModelBrowser.DataModels
                 }
             }
 
-            parent.SetIsChecked(b, false, true);
+            // With no visible child counted, the parent is unchecked, as in the other overload.
+            parent.SetIsChecked(isFirstItem ? b : false, false, true);
         }
 
         /// <summary>
