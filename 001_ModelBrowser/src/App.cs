@@ -1100,14 +1100,14 @@ namespace ModelBrowser
 
         public static int GetPhaseIdInt(Element elem)
         {
-            return elem.CreatedPhaseId != null ? (int)elem.CreatedPhaseId.IntegerValue : -1;
+            return elem.CreatedPhaseId != null ? elem.CreatedPhaseId.IntegerValue : -1;
         }
 
         public static int GetLevelIdInt(Element elem)
         {
             // When LevelId is null or invalid, the "Base Level" parameter is used if the element
             // has one. Otherwise the result stays -2.
-            int levelId = elem.LevelId != null && elem.LevelId != ElementId.InvalidElementId ? (int)elem.LevelId.IntegerValue : -2;
+            int levelId = elem.LevelId != null && elem.LevelId != ElementId.InvalidElementId ? elem.LevelId.IntegerValue : -2;
             if (levelId == -2)
             {
                 Parameter baseLevelParam = elem.LookupParameter("Base Level");
@@ -1135,7 +1135,7 @@ namespace ModelBrowser
                 // records, -3 and -2. GetWorksetData must run before any element scan.
                 if (workset.Kind == WorksetKind.UserWorkset)
                 {
-                    worksetId = (int)elem.WorksetId.IntegerValue;
+                    worksetId = elem.WorksetId.IntegerValue;
                 }
                 else if (workset.Kind == WorksetKind.ViewWorkset)
                 {
@@ -2334,7 +2334,7 @@ private static ObservableCollection<WorksetItem> GetWorksetData(Document doc)
     {
         var newWSI = new WorksetItem
         {
-            Id = (int)ws.Id.IntegerValue,
+            Id = ws.Id.IntegerValue,
             Name = ws.Name,
             IsSelected = false
         };
