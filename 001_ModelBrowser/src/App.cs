@@ -229,7 +229,7 @@ namespace ModelBrowser
         private XYZ nudgeVect = new XYZ(nudgeDist, nudgeDist, nudgeDist);
 
         public static Dictionary<string, ModelBrowser.Components.DocumentData> docDict = new Dictionary<string, ModelBrowser.Components.DocumentData>();
-        public static FilterConfig defaulFilter = new FilterConfig();
+        public static FilterConfig defaultFilter = new FilterConfig();
         public static int highElemCountThreshold = 30000;
         public static int allElemsCount = 0;
         public static int requiredElemsCount = 0;
@@ -436,7 +436,7 @@ namespace ModelBrowser
             ModelBrowser.App.RefreshUi(docData);
         }
 
-        public static void ShowForm(UIApplication uiapp, EventHandlerWithStringArg evStr, EventHandlerWithWpfArg eDatabaseStore)
+        public static void ShowForm(UIApplication uiapp, EventHandlerWithStringArg evStr, EventHandlerWithWpfArg evWpf)
         {
             // Only one browser window can exist. A second call while the window is open does
             // nothing.
@@ -467,7 +467,7 @@ namespace ModelBrowser
             if (!docDict.ContainsKey(activeDocTitle))
             {
                 DocumentData newDocData = new DocumentData();
-                PopulateDocData(newDocData, doc, defaulFilter);
+                PopulateDocData(newDocData, doc, defaultFilter);
                 newDocData.NeedRescan = false;
 
                 docDict[activeDocTitle] = newDocData;
@@ -482,7 +482,7 @@ namespace ModelBrowser
                 {
                     DocumentData.ClearCache(docData);
 
-                    PopulateDocData(docData, doc, defaulFilter);
+                    PopulateDocData(docData, doc, defaultFilter);
 
                     docData.NeedRescan = false;
 
@@ -503,7 +503,7 @@ namespace ModelBrowser
                 evStr.Raise("SubcribeToStartUpEvents");
             }
 
-            m_MyForm = new Ui(uiapp, evStr, eDatabaseStore);
+            m_MyForm = new Ui(uiapp, evStr, evWpf);
             // The form is owned by the main application window, so it stays in front of it and is
             // minimised with it.
             WindowInteropHelper helper = new WindowInteropHelper(m_MyForm)
@@ -2200,13 +2200,13 @@ namespace ModelBrowser
         {
             if (!ActiveDocIsWorkshared)
             {
-                CreatorItem whatever = new CreatorItem
+                CreatorItem placeholder = new CreatorItem
                 {
                     Id = -1,
                     Name = "<File isn't workshared>",
                     IsSelected = true
                 };
-                return new ObservableCollection<CreatorItem> { whatever };
+                return new ObservableCollection<CreatorItem> { placeholder };
             }
 
             var creatorList = new List<CreatorItem>();
@@ -2234,13 +2234,13 @@ namespace ModelBrowser
         {
             if (!ActiveDocIsWorkshared)
             {
-                EditorItem whatever = new EditorItem
+                EditorItem placeholder = new EditorItem
                 {
                     Id = -1,
                     Name = "<File isn't workshared>",
                     IsSelected = true
                 };
-                return new ObservableCollection<EditorItem> { whatever };
+                return new ObservableCollection<EditorItem> { placeholder };
             }
 
             var editorList = new List<EditorItem>();
@@ -2318,13 +2318,13 @@ private static ObservableCollection<WorksetItem> GetWorksetData(Document doc)
 {
     if (!doc.IsWorkshared)
     {
-        WorksetItem whatever = new WorksetItem
+        WorksetItem placeholder = new WorksetItem
         {
             Id = -1,
             Name = "<File isn't workshared>",
             IsSelected = true
         };
-        return new ObservableCollection<WorksetItem> { whatever };
+        return new ObservableCollection<WorksetItem> { placeholder };
     }
 
     var worksetList = new List<WorksetItem>();
@@ -3153,7 +3153,7 @@ private static ObservableCollection<WorksetItem> GetWorksetData(Document doc)
                 if (docData.NeedRescan)
                 {
                     DocumentData.ClearCache(docData);
-                    PopulateDocData(docData, doc2, defaulFilter);
+                    PopulateDocData(docData, doc2, defaultFilter);
                     docData.NeedRescan = false;
                 }
 

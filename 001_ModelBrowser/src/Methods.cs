@@ -60,9 +60,9 @@ namespace ModelBrowser
             List<ElementId> childIds = GetAllChildIds(root);
 
             // Except also collapses duplicate ids left in the existing selection.
-            var eidsToSoftDisplay = existingIds.Except(childIds).ToList();
+            var remainingIds = existingIds.Except(childIds).ToList();
 
-            uidoc.Selection.SetElementIds(eidsToSoftDisplay);
+            uidoc.Selection.SetElementIds(remainingIds);
         }
 
         /// <summary>

@@ -284,9 +284,9 @@ namespace ModelBrowser
                     // gives a case-insensitive match. An instance also matches when any ancestor's
                     // name contains the keyword, so searching a family or category name shows all
                     // of its instances.
-                    bool nameConains = node.Name.ToLower().Contains(filter.KeyWords);
+                    bool nameContains = node.Name.ToLower().Contains(filter.KeyWords);
                     bool parentContains = ParentsHasKeyword(node._parent, filter.KeyWords);
-                    if (!nameConains && !parentContains)
+                    if (!nameContains && !parentContains)
                         return false;
                 }
 
