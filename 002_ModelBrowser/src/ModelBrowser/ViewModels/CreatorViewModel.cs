@@ -1,6 +1,5 @@
 namespace ModelBrowser.ViewModels
 {
-    using 퐱;
     using ModelBrowser.DataModels;
     using System.Collections.ObjectModel;
     using System.Linq;

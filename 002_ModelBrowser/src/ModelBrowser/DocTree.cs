@@ -2,19 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
-using ModelBrowser;
 using ModelBrowser.DataModels;
 using ModelBrowser.ViewModels;
 using System.Collections.ObjectModel;
 
-namespace 퐱
+namespace ModelBrowser
 {
     /// <summary>
     /// Cache for the browser tree of one document. It holds the node tree and its id lookups, the
     /// named category, group and sub-group slots, and the item lists and view models for phases,
     /// levels, filters, worksets, design options, creators and editors.
     /// </summary>
-    public class 폽
+    public class DocTree
     {
         public ObservableCollection<PhaseItem> 퐱()
         {
@@ -684,10 +683,10 @@ namespace 퐱
             }
         }
         /// <summary>
-        /// Builds the root, fixed category nodes and one group. It must run before 퐱(폽) and 퐴(폽),
+        /// Builds the root, fixed category nodes and one group. It must run before 퐱(DocTree) and 퐴(DocTree),
         /// which read the ids stored here.
         /// </summary>
-        public static void 퐱(Document d, 폽 e)
+        public static void 퐱(Document d, DocTree e)
         {
             string nam = d.Title;
             // Family documents have no project information, so they keep the document title as the
@@ -744,7 +743,7 @@ namespace 퐱
             e.푌(a.af.푝푐());
             e.푌(AddGroupNode(e.퐠(), e.퐫(), e));
         }
-        static ElemNode AddCategoryNode(string d, 폽 e, bool o)
+        static ElemNode AddCategoryNode(string d, DocTree e, bool o)
         {
             // Category ids are derived from the name's hash times App.퐽, so the same name always
             // gives the same id within one process. string.GetHashCode is randomized per process
@@ -768,7 +767,7 @@ namespace 퐱
         /// Adds group nodes only for categories whose names are present in the category table.
         /// Absent categories leave their name and id fields unchanged.
         /// </summary>
-        public static void 퐱(폽 d)
+        public static void 퐱(DocTree d)
         {
             if (d.퐳().ContainsKey(a.af.푄()))
             {
@@ -806,7 +805,7 @@ namespace 퐱
                 d.푝(AddGroupNode(a.af.푇(), d.폵(), d));
             }
         }
-        static int AddGroupNode(string d, string e, 폽 o)
+        static int AddGroupNode(string d, string e, DocTree o)
         {
             // The category name must already be a key in the name-to-id table, or this throws
             // KeyNotFoundException.
@@ -841,10 +840,10 @@ namespace 퐱
             return num2;
         }
         /// <summary>
-        /// Adds sub-groups under groups whose names were set by 퐱(폽). A null group name means that
+        /// Adds sub-groups under groups whose names were set by 퐱(DocTree). A null group name means that
         /// group was never created, so the branch is skipped.
         /// </summary>
-        public static void 퐴(폽 d)
+        public static void 퐴(DocTree d)
         {
             if (d.퐭() != null)
             {
@@ -875,10 +874,10 @@ namespace 퐱
                 d.푩(AddSubGroupNode(d.푡(), d.퐨(), d));
             }
         }
-        static int AddSubGroupNode(string d, string e, 폽 o)
+        static int AddSubGroupNode(string d, string e, DocTree o)
         {
             // The parent group name must already be in the group name table, so this must run
-            // after 퐱(폽) has created the groups.
+            // after 퐱(DocTree) has created the groups.
             int num = o.퐢()[d];
             // Ids are derived the same way as for groups (parent id plus name, hashed and scaled),
             // with the same collision and per-process limits.
@@ -902,7 +901,7 @@ namespace 퐱
         /// id lookups are left as they are. Because the category name table is cleared, the next
         /// build refills it from the document.
         /// </summary>
-        public static void 푝(폽 d)
+        public static void 푝(DocTree d)
         {
             d.퐘().Clear();
             d.폾().Clear();

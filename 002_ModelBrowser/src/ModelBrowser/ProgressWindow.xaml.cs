@@ -1,4 +1,3 @@
-using ModelBrowser;
 using System;
 using System.Windows.Controls;
 using System.Runtime.InteropServices;
@@ -6,7 +5,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Threading;
 
-namespace 퐱
+namespace ModelBrowser
 {
     public partial class ProgressWindow : Window
     {

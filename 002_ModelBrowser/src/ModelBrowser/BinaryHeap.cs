@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace 퐱
+namespace ModelBrowser
 {
     /// <summary>
     /// Array-backed binary heap. The children of i are 2i+1 and 2i+2, and the parent is (i-1)/2.

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace 퐱
+namespace ModelBrowser
 {
     /// <summary>
     /// JSON shape of the five hashed identifiers. The property names are the wire contract.

@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
 
-namespace 퐱
+namespace ModelBrowser
 {
     public partial class LicenseWindow : Window
     {

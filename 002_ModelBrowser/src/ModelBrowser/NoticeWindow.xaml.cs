@@ -1,7 +1,6 @@
 using System.Windows;
-using ModelBrowser;
 
-namespace 퐱
+namespace ModelBrowser
 {
     public partial class NoticeWindow : Window
     {

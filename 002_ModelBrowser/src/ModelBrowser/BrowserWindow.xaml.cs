@@ -12,15 +12,14 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using ModelBrowser;
 using ModelBrowser.DataModels;
 using ModelBrowser.ViewModels;
 using Document = Autodesk.Revit.DB.Document;
 using TextBox = System.Windows.Controls.TextBox;
 
-namespace 퐱
+namespace ModelBrowser
 {
-    public partial class 푔 : Window
+    public partial class BrowserWindow : Window
     {
         private readonly Document _document;
         private readonly UIApplication _uiApplication;
@@ -38,7 +37,7 @@ namespace 퐱
         private 퐩 _handler;
         private 퐵 _commandRunner;
 
-        public 폽 퐺;
+        public DocTree 퐺;
         public ObservableCollection<ElemNode> 퐥;
         public ElementTreeViewModel 푠;
         public static string 퐟 = a.af.퐴퐺();
@@ -87,7 +86,7 @@ namespace 퐱
         /// filter" defaults, the tree filter runs once before the view model is built, and only
         /// then are the combo boxes bound.
         /// </summary>
-        public 푔(UIApplication uiApplication, 퐩 handler, 퐵 commandRunner)
+        public BrowserWindow(UIApplication uiApplication, 퐩 handler, 퐵 commandRunner)
         {
             푂 settings = new 푂();
             settings.퐱(퐕.퐴퐇);

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace 퐱
+namespace ModelBrowser
 {
     /// <summary>
     /// P/Invoke declarations for user32.

@@ -1,6 +1,6 @@
 using System.Net;
 
-namespace 퐱
+namespace ModelBrowser
 {
     /// <summary>
     /// Holds the body text and HTTP status of one web call. Neither value is validated.

@@ -4,7 +4,7 @@ using System.Collections.Concurrent;
 using System.Windows.Threading;
 using System.Windows;
 
-namespace 퐱
+namespace ModelBrowser
 {
     /// <summary>
     /// Routes actions to the WPF dispatcher captured by Initialize. It also keeps a priority queue

@@ -18,7 +18,7 @@ using System.Windows.Markup;
 using System.Windows.Navigation;
 
 
-namespace 퐱;
+namespace ModelBrowser;
 
 #region Globals
 
@@ -184,7 +184,7 @@ internal class Resources {
         get {
             bool flag = Resources.resourceMan == null;
             if (flag) {
-                Resources.resourceMan = new ResourceManager("퐱.푙", typeof(Resources).Assembly);
+                Resources.resourceMan = new ResourceManager("ModelBrowser.푙", typeof(Resources).Assembly);
             }
 
             return Resources.resourceMan;

@@ -3,7 +3,7 @@ using System.Management;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 
-namespace 퐱
+namespace ModelBrowser
 {
     public static class HardwareInfo
     {

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
-namespace 퐱
+namespace ModelBrowser
 {
     /// <summary>
     /// Attached properties that scroll tree items into view when they are selected or expanded.

@@ -1,6 +1,6 @@
 using System;
 
-namespace 퐱
+namespace ModelBrowser
 {
     /// <summary>
     /// Heap whose root is the smallest element by CompareTo.
