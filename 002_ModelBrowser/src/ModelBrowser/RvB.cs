@@ -20,8 +20,6 @@ using System.Windows.Navigation;
 
 namespace ModelBrowser;
 
-#region Globals
-
 public class BrowserState {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private 퐕 mode;
@@ -168,9 +166,6 @@ public class NotifyPropertyChangedBase : INotifyPropertyChanged {
         handler?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 }
-#endregion
-
-#region Source
 
 [GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
 [DebuggerNonUserCode]
@@ -204,9 +199,6 @@ internal class Resources {
     internal Resources() {
     }
 }
-#endregion
-
-#region RvB_OPER
 
 public class InfoWindow : Window, IComponentConnector {
     private bool contentLoaded;
@@ -254,4 +246,3 @@ public class InfoWindow : Window, IComponentConnector {
         }
     }
 }
-#endregion

@@ -12,8 +12,6 @@ namespace ModelBrowser.DataModels
     public class ElemNode : INotifyPropertyChanged
     {
 
-        #region Optimization4
-        
         public int Id { get; set; }   
         public int PhaseId { get; set; } = -1;
         public int LevelId { get; set; } = -1;
@@ -361,7 +359,6 @@ namespace ModelBrowser.DataModels
             }
         }
 
-        #endregion
 
 
         #region Some variables
