@@ -177,8 +177,7 @@ internal class Resources {
     [EditorBrowsable(EditorBrowsableState.Advanced)]
     internal static ResourceManager ResourceManager {
         get {
-            bool flag = Resources.resourceMan == null;
-            if (flag) {
+            if (Resources.resourceMan == null) {
                 Resources.resourceMan = new ResourceManager("ModelBrowser.푙", typeof(Resources).Assembly);
             }
 
@@ -214,8 +213,7 @@ public class InfoWindow : Window, IComponentConnector {
     [DebuggerNonUserCode]
     [GeneratedCode("PresentationBuildTasks", "8.0.6.0")]
     public void InitializeComponent() {
-        bool flag = this.contentLoaded;
-        if (!flag) {
+        if (!this.contentLoaded) {
             this.contentLoaded = true;
             Uri resourceLocator = new Uri(a.af.퐴폳(), UriKind.Relative);
             Application.LoadComponent(this, resourceLocator);
