@@ -22,9 +22,9 @@ namespace ModelBrowser
         private int capacity = 15;
         private int count = 0;
 
-        protected BinaryHeap(HeapType d)
+        protected BinaryHeap(HeapType heapType)
         {
-            heapType = d;
+            this.heapType = heapType;
 
             // Clear allocates the initial array. Without it the first Push would index an empty
             // array.
@@ -33,11 +33,11 @@ namespace ModelBrowser
 
         private T[] GetElements() => elements;
 
-        private void SetElements(T[] d) => elements = d;
+        private void SetElements(T[] value) => elements = value;
 
         public int GetCount() => count;
 
-        private void SetCount(int d) => count = d;
+        private void SetCount(int value) => count = value;
 
         public bool HasItems()
         {
@@ -51,31 +51,31 @@ namespace ModelBrowser
             this.SetElements(new T[capacity]);
         }
 
-        public void Push(T d)
+        public void Push(T item)
         {
             if (this.GetCount() == capacity)
             {
                 capacity = capacity * 2 + 1;
-                var e = new T[capacity];
-                Array.Copy(this.GetElements(), 0, e, 0, this.GetCount());
-                this.SetElements(e);
+                var grown = new T[capacity];
+                Array.Copy(this.GetElements(), 0, grown, 0, this.GetCount());
+                this.SetElements(grown);
             }
 
-            this.GetElements()[this.GetCount()] = d;
+            this.GetElements()[this.GetCount()] = item;
             this.SetCount(this.GetCount() + 1);
 
-            var o = this.GetCount() - 1;
+            var index = this.GetCount() - 1;
 
             // Sift up: the element is swapped with its parent while it outranks it, and the loop
             // stops at the first parent it does not beat.
-            while (o > 0)
+            while (index > 0)
             {
-                var p = (o - 1) / 2;
+                var parent = (index - 1) / 2;
 
-                if (this.HasPriority(o, p))
+                if (this.HasPriority(index, parent))
                 {
-                    this.Swap(p, o);
-                    o = p;
+                    this.Swap(parent, index);
+                    index = parent;
                 }
                 else
                     return;
@@ -93,7 +93,7 @@ namespace ModelBrowser
             if (this.GetCount() == 0)
                 throw new InvalidOperationException(a.af.푝푒());
 
-            var d = this.GetElements()[0];
+            var top = this.GetElements()[0];
 
             this.SetCount(this.GetCount() - 1);
 
@@ -104,35 +104,34 @@ namespace ModelBrowser
             // The vacated slot is cleared so the heap holds no reference to the popped item.
             this.GetElements()[this.GetCount()] = default(T);
 
-            var e = 0;
+            var index = 0;
 
             while (true)
             {
-                // Here left holds the best of e and its children. right and next are the left and
-                // right child indices.
-                var left = e;
-                var right = e * 2 + 1;
-                var next = e * 2 + 2;
+                // best holds the best of index and its children.
+                var best = index;
+                var leftChild = index * 2 + 1;
+                var rightChild = index * 2 + 2;
 
-                if (right < this.GetCount() && this.HasPriority(right, e))
-                    left = right;
+                if (leftChild < this.GetCount() && this.HasPriority(leftChild, index))
+                    best = leftChild;
 
-                if (next < this.GetCount() && this.HasPriority(next, left))
-                    left = next;
+                if (rightChild < this.GetCount() && this.HasPriority(rightChild, best))
+                    best = rightChild;
 
                 // Stops when neither child outranks the current slot.
-                if (left == e)
+                if (best == index)
                 {
                     break;
                 }
                 else
                 {
-                    this.Swap(e, left);
-                    e = left;
+                    this.Swap(index, best);
+                    index = best;
                 }
             }
 
-            return d;
+            return top;
         }
 
         public T Peek()
@@ -143,25 +142,25 @@ namespace ModelBrowser
             return this.GetElements()[0];
         }
 
-        private bool HasPriority(int d, int e)
+        private bool HasPriority(int first, int second)
         {
             // Out-of-range indices never have priority, which lets callers probe children without
             // separate bounds checks.
-            if (d >= this.GetCount() || e >= this.GetCount())
+            if (first >= this.GetCount() || second >= this.GetCount())
                 return false;
 
-            var result = this.GetElements()[d].CompareTo(this.GetElements()[e]);
+            var result = this.GetElements()[first].CompareTo(this.GetElements()[second]);
             return (this.heapType == HeapType.Min && result < 0) || (this.heapType == HeapType.Max && result > 0);
         }
 
-        private void Swap(int d, int e)
+        private void Swap(int first, int second)
         {
-            if (d == e)
+            if (first == second)
                 return;
 
-            var o = this.GetElements()[d];
-            this.GetElements()[d] = this.GetElements()[e];
-            this.GetElements()[e] = o;
+            var held = this.GetElements()[first];
+            this.GetElements()[first] = this.GetElements()[second];
+            this.GetElements()[second] = held;
         }
 
         public override string ToString()

@@ -12,19 +12,19 @@ namespace ModelBrowser
         public static readonly DependencyProperty BringIntoViewWhenSelectedProperty =
             DependencyProperty.RegisterAttached(a.af.푝퐺(), typeof(bool), typeof(TreeViewItemBehavior), new UIPropertyMetadata(false, OnBringIntoViewWhenSelectedChanged));
 
-        public static bool GetBringIntoViewWhenSelected(TreeViewItem d)
+        public static bool GetBringIntoViewWhenSelected(TreeViewItem item)
         {
-            return (bool)d.GetValue(BringIntoViewWhenSelectedProperty);
+            return (bool)item.GetValue(BringIntoViewWhenSelectedProperty);
         }
 
-        public static void SetBringIntoViewWhenSelected(TreeViewItem d, bool e)
+        public static void SetBringIntoViewWhenSelected(TreeViewItem item, bool value)
         {
-            d.SetValue(BringIntoViewWhenSelectedProperty, e);
+            item.SetValue(BringIntoViewWhenSelectedProperty, value);
         }
 
-        private static void OnBringIntoViewWhenSelectedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnBringIntoViewWhenSelectedChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            if (d is not TreeViewItem o)
+            if (sender is not TreeViewItem item)
                 return;
 
             if (e.NewValue is not bool)
@@ -33,25 +33,24 @@ namespace ModelBrowser
             // The handler is attached on true and detached on false. Setting true twice attaches
             // it twice.
             if ((bool)e.NewValue)
-                o.Selected += OnTreeViewItemSelected;
+                item.Selected += OnTreeViewItemSelected;
             else
-                o.Selected -= OnTreeViewItemSelected;
+                item.Selected -= OnTreeViewItemSelected;
         }
 
-        private static void OnTreeViewItemSelected(object d, RoutedEventArgs e)
+        private static void OnTreeViewItemSelected(object sender, RoutedEventArgs e)
         {
             // Ignores Selected events bubbling up from descendant items.
-            if (d != e.OriginalSource)
+            if (sender != e.OriginalSource)
                 return;
 
-            if (e.OriginalSource is TreeViewItem o)
+            if (e.OriginalSource is TreeViewItem item)
             {
-                if (ModelBrowser.App.퐾 || ModelBrowser.App.푏)
+                if (App.퐾 || App.푏)
                 {
                     // The rect extends 1000 units to the left of the item, so horizontal scrolling
                     // tends toward the left edge rather than the item's indent.
-                    var p = new Rect(-1000, 0, o.ActualWidth + 1000, o.ActualHeight);
-                    o.BringIntoView(p);
+                    item.BringIntoView(new Rect(-1000, 0, item.ActualWidth + 1000, item.ActualHeight));
                 }
             }
 
@@ -62,37 +61,37 @@ namespace ModelBrowser
         public static readonly DependencyProperty BringIntoViewWhenExpandedProperty =
             DependencyProperty.RegisterAttached(a.af.푝퐥(), typeof(bool), typeof(TreeViewItemBehavior), new UIPropertyMetadata(false, OnBringIntoViewWhenExpandedChanged));
 
-        public static bool GetBringIntoViewWhenExpanded(TreeViewItem d)
+        public static bool GetBringIntoViewWhenExpanded(TreeViewItem item)
         {
-            return (bool)d.GetValue(BringIntoViewWhenExpandedProperty);
+            return (bool)item.GetValue(BringIntoViewWhenExpandedProperty);
         }
 
-        public static void SetBringIntoViewWhenExpanded(TreeViewItem d, bool e)
+        public static void SetBringIntoViewWhenExpanded(TreeViewItem item, bool value)
         {
-            d.SetValue(BringIntoViewWhenExpandedProperty, e);
+            item.SetValue(BringIntoViewWhenExpandedProperty, value);
         }
 
-        private static void OnBringIntoViewWhenExpandedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnBringIntoViewWhenExpandedChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             if (e.NewValue is not bool)
                 return;
 
-            if (d is not TreeViewItem o)
+            if (sender is not TreeViewItem item)
                 return;
 
             if ((bool)e.NewValue)
-                o.Expanded += OnTreeViewItemExpanded;
+                item.Expanded += OnTreeViewItemExpanded;
             else
-                o.Expanded -= OnTreeViewItemExpanded;
+                item.Expanded -= OnTreeViewItemExpanded;
         }
 
-        private static void OnTreeViewItemExpanded(object d, RoutedEventArgs e)
+        private static void OnTreeViewItemExpanded(object sender, RoutedEventArgs e)
         {
             // Marked handled first so ancestor items with the same behavior do not also scroll.
             e.Handled = true;
 
-            var o = d as TreeViewItem;
-            if (o == null)
+            var item = sender as TreeViewItem;
+            if (item == null)
                 return;
 
             // Both actions run at ContextIdle after layout has generated child containers. Equal
@@ -100,22 +99,20 @@ namespace ModelBrowser
             // leaving the parent visible.
             UiDispatcher.Enqueue(() =>
             {
-                var q = o.ItemContainerGenerator.ContainerFromIndex(o.Items.Count - 1) as TreeViewItem;
+                var lastChild = item.ItemContainerGenerator.ContainerFromIndex(item.Items.Count - 1) as TreeViewItem;
                 // The container may not exist yet, for example under virtualization or with no
                 // items.
-                if (q == null)
+                if (lastChild == null)
                     return;
-                var r = new Rect(-1000, 0, q.ActualWidth + 1000, q.ActualHeight);
-                q.BringIntoView(r);
+                lastChild.BringIntoView(new Rect(-1000, 0, lastChild.ActualWidth + 1000, lastChild.ActualHeight));
             }, DispatcherPriority.ContextIdle);
 
             UiDispatcher.Enqueue(() =>
             {
-                var q = new Rect(-1000, 0, o.ActualWidth + 1000, o.ActualHeight);
-                o.BringIntoView(q);
+                item.BringIntoView(new Rect(-1000, 0, item.ActualWidth + 1000, item.ActualHeight));
             }, DispatcherPriority.ContextIdle);
 
-            var s = UiDispatcher.ProcessQueueAsync();
+            _ = UiDispatcher.ProcessQueueAsync();
         }
     }
 }

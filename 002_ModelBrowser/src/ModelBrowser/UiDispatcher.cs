@@ -27,10 +27,10 @@ namespace ModelBrowser
             private readonly DispatcherPriority priority;
             private readonly long order;
 
-            public QueuedAction(Action d, DispatcherPriority e)
+            public QueuedAction(Action action, DispatcherPriority priority)
             {
-                action = d;
-                priority = e;
+                this.action = action;
+                this.priority = priority;
                 // Earlier calls get larger values, so the max-heap pops older actions first among
                 // equal priorities (FIFO). A running count keeps calls within one clock tick apart.
                 order = long.MaxValue - ++enqueued;
@@ -46,12 +46,12 @@ namespace ModelBrowser
             /// Compares higher DispatcherPriority first, then earlier enqueue time. The comparison
             /// throws on a null argument.
             /// </summary>
-            public int CompareTo(QueuedAction? d)
+            public int CompareTo(QueuedAction? other)
             {
-                var result = ((int)this.GetPriority()).CompareTo((int)d.GetPriority());
+                var result = ((int)this.GetPriority()).CompareTo((int)other.GetPriority());
 
                 if (result == 0)
-                    result = this.GetOrder().CompareTo(d.GetOrder());
+                    result = this.GetOrder().CompareTo(other.GetOrder());
 
                 return result;
             }
@@ -76,41 +76,41 @@ namespace ModelBrowser
             throw new InvalidOperationException(a.af.푝퐶());
         }
 
-        public static void Post(Action d)
+        public static void Post(Action action)
         {
-            Post(d, DispatcherPriority.Normal);
+            Post(action, DispatcherPriority.Normal);
         }
 
-        public static void Post(Action d, DispatcherPriority e)
+        public static void Post(Action action, DispatcherPriority priority)
         {
-            var o = BeginInvoke(d, e);
+            BeginInvoke(action, priority);
         }
 
-        public static DispatcherOperation BeginInvoke(Action d)
+        public static DispatcherOperation BeginInvoke(Action action)
         {
-            return BeginInvoke(d, DispatcherPriority.Normal);
+            return BeginInvoke(action, DispatcherPriority.Normal);
         }
 
-        public static DispatcherOperation BeginInvoke(Action d, DispatcherPriority e)
+        public static DispatcherOperation BeginInvoke(Action action, DispatcherPriority priority)
         {
             EnsureInitialized();
 
-            return GetDispatcher().BeginInvoke(d, e);
+            return GetDispatcher().BeginInvoke(action, priority);
         }
 
-        public static void Enqueue(Action d)
+        public static void Enqueue(Action action)
         {
-            Enqueue(d, DispatcherPriority.Normal);
+            Enqueue(action, DispatcherPriority.Normal);
         }
 
-        public static void Enqueue(Action d, DispatcherPriority e)
+        public static void Enqueue(Action action, DispatcherPriority priority)
         {
-            queue.Push(new QueuedAction(d, e));
+            queue.Push(new QueuedAction(action, priority));
         }
 
         private static bool IsProcessing() => isProcessing;
 
-        private static void SetProcessing(bool d) => isProcessing = d;
+        private static void SetProcessing(bool value) => isProcessing = value;
 
         /// <summary>
         /// Runs one action at a time, awaiting each before popping the next. The flag makes
@@ -127,11 +127,9 @@ namespace ModelBrowser
             {
                 while (queue.HasItems())
                 {
-                    var o = queue.Pop();
+                    var next = queue.Pop();
 
-                    var p = BeginInvoke(o.GetAction(), o.GetPriority());
-
-                    await p;
+                    await BeginInvoke(next.GetAction(), next.GetPriority());
                 }
             }
             finally
@@ -148,6 +146,6 @@ namespace ModelBrowser
 
         private static Dispatcher GetDispatcher() => dispatcher;
 
-        private static void SetDispatcher(Dispatcher d) => dispatcher = d;
+        private static void SetDispatcher(Dispatcher value) => dispatcher = value;
     }
 }
