@@ -108,15 +108,15 @@ namespace ModelBrowser
             // The first filter pass runs here, before the view model and DataContext exist, so it
             // sets node visibility on the raw node set.
             퐱();
-            푠 = new ElementTreeViewModel(퐺.퐘());
+            푠 = new ElementTreeViewModel(퐺.GetRootNodes());
             DataContext = 푠;
-            PhaseComboBox.DataContext = 퐺.퐴();
-            LevelComboBox.DataContext = 퐺.퐩();
-            FilterComboBox.DataContext = 퐺.푧();
-            WorksetComboBox.DataContext = 퐺.푂();
-            OptionComboBox.DataContext = 퐺.푥();
-            CreatorComboBox.DataContext = 퐺.푙();
-            EditorComboBox.DataContext = 퐺.폿();
+            PhaseComboBox.DataContext = 퐺.GetPhaseViewModel();
+            LevelComboBox.DataContext = 퐺.GetLevelViewModel();
+            FilterComboBox.DataContext = 퐺.GetFilterViewModel();
+            WorksetComboBox.DataContext = 퐺.GetWorksetViewModel();
+            OptionComboBox.DataContext = 퐺.GetDesignOptionViewModel();
+            CreatorComboBox.DataContext = 퐺.GetCreatorViewModel();
+            EditorComboBox.DataContext = 퐺.GetEditorViewModel();
             SearchTextBox.Text = 퐟;
             // When 퐼 is above the 폲 threshold, the sync checkbox starts unchecked. Its Checked
             // handler asks the user only after 퐃 is set in Window_Loaded, so this change raises no
@@ -146,7 +146,7 @@ namespace ModelBrowser
             List<int> groupIds = new List<int>();
             List<int> topIds = new List<int>();
 
-            var nodes = 퐺.폾();
+            var nodes = 퐺.GetAllNodes();
             퐘 progress = null;
 
             // A progress window is shown only when a parameter filter is chosen, since that path
@@ -292,7 +292,7 @@ namespace ModelBrowser
                 // element; the cheaper id comparisons reject most nodes first.
                 if (_parameterFilter != null)
                 {
-                    var selectedFilter = 퐺.푧().SelectedItem;
+                    var selectedFilter = 퐺.GetFilterViewModel().SelectedItem;
                     if (!App.퐱(node.Id, selectedFilter, _parameterFilter, _document))
                     {
                         return false;
@@ -355,7 +355,7 @@ namespace ModelBrowser
         {
             퐺 = App.폶[App.퐨];
             퐱();
-            푠 = new ElementTreeViewModel(퐺.퐘());
+            푠 = new ElementTreeViewModel(퐺.GetRootNodes());
             DataContext = 푠;
         }
 
@@ -671,7 +671,7 @@ namespace ModelBrowser
         {
             if (퐃)
             {
-                var id = 퐺.퐴().SelectedItem.Id;
+                var id = 퐺.GetPhaseViewModel().SelectedItem.Id;
 
                 if (id != 퐅)
                 {
@@ -685,7 +685,7 @@ namespace ModelBrowser
         {
             if (퐃)
             {
-                var id = 퐺.퐩().SelectedItem.Id;
+                var id = 퐺.GetLevelViewModel().SelectedItem.Id;
 
                 if (id != 폳)
                 {
@@ -699,7 +699,7 @@ namespace ModelBrowser
         {
             if (퐃)
             {
-                var id = 퐺.푧().SelectedItem.Id;
+                var id = 퐺.GetFilterViewModel().SelectedItem.Id;
 
                 if (id != 푛)
                 {
@@ -713,7 +713,7 @@ namespace ModelBrowser
         {
             if (퐃)
             {
-                var id = 퐺.푂().SelectedItem.Id;
+                var id = 퐺.GetWorksetViewModel().SelectedItem.Id;
 
                 if (id != 퐊)
                 {
@@ -727,7 +727,7 @@ namespace ModelBrowser
         {
             if (퐃)
             {
-                var id = 퐺.푥().SelectedItem.Id;
+                var id = 퐺.GetDesignOptionViewModel().SelectedItem.Id;
 
                 if (id != 폺)
                 {
@@ -741,7 +741,7 @@ namespace ModelBrowser
         {
             if (퐃)
             {
-                var id = 퐺.푙().SelectedItem.Id;
+                var id = 퐺.GetCreatorViewModel().SelectedItem.Id;
 
                 if (id != 푘)
                 {
@@ -755,7 +755,7 @@ namespace ModelBrowser
         {
             if (퐃)
             {
-                var id = 퐺.폿().SelectedItem.Id;
+                var id = 퐺.GetEditorViewModel().SelectedItem.Id;
 
                 if (id != 퐎)
                 {
@@ -847,15 +847,15 @@ namespace ModelBrowser
         {
             퐴푙.퐑();
             SearchTextBox.Text = a.af.퐴퐺();
-            퐺.퐴().SelectedItem = 퐺.퐴().PhaseCollection.First(f => f.Id == -1);
-            퐺.퐩().SelectedItem = 퐺.퐩().LevelCollection.First(f => f.Id == -1);
-            퐺.푧().SelectedItem = 퐺.푧().FilterCollection.First(f => f.Id == -1);
+            퐺.GetPhaseViewModel().SelectedItem = 퐺.GetPhaseViewModel().PhaseCollection.First(f => f.Id == -1);
+            퐺.GetLevelViewModel().SelectedItem = 퐺.GetLevelViewModel().LevelCollection.First(f => f.Id == -1);
+            퐺.GetFilterViewModel().SelectedItem = 퐺.GetFilterViewModel().FilterCollection.First(f => f.Id == -1);
 
-            퐺.푂().SelectedItem = 퐺.푂().WorksetCollection.First(f => f.Id == -1);
-            퐺.푥().SelectedItem = 퐺.푥().OptionCollection.First(f => f.Id == -1);
+            퐺.GetWorksetViewModel().SelectedItem = 퐺.GetWorksetViewModel().WorksetCollection.First(f => f.Id == -1);
+            퐺.GetDesignOptionViewModel().SelectedItem = 퐺.GetDesignOptionViewModel().OptionCollection.First(f => f.Id == -1);
 
-            퐺.푙().SelectedItem = 퐺.푙().CreatorCollection.First(f => f.Id == -1);
-            퐺.폿().SelectedItem = 퐺.폿().EditorCollection.First(f => f.Id == -1);
+            퐺.GetCreatorViewModel().SelectedItem = 퐺.GetCreatorViewModel().CreatorCollection.First(f => f.Id == -1);
+            퐺.GetEditorViewModel().SelectedItem = 퐺.GetEditorViewModel().EditorCollection.First(f => f.Id == -1);
 
             퐱();
         }

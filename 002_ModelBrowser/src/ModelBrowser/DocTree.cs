@@ -15,696 +15,696 @@ namespace ModelBrowser
     /// </summary>
     public class DocTree
     {
-        public ObservableCollection<PhaseItem> 퐱()
+        public ObservableCollection<PhaseItem> GetPhaseItems()
         {
             return phaseItems;
         }
-        public void 퐱(ObservableCollection<PhaseItem> d)
+        public void SetPhaseItems(ObservableCollection<PhaseItem> value)
         {
-            phaseItems = d;
+            phaseItems = value;
         }
-        public PhaseViewModel 퐴()
+        public PhaseViewModel GetPhaseViewModel()
         {
             return phaseViewModel;
         }
-        public void 퐱(PhaseViewModel d)
+        public void SetPhaseViewModel(PhaseViewModel value)
         {
-            phaseViewModel = d;
+            phaseViewModel = value;
         }
-        public ObservableCollection<LevelItem> 푝()
+        public ObservableCollection<LevelItem> GetLevelItems()
         {
             return levelItems;
         }
-        public void 퐱(ObservableCollection<LevelItem> d)
+        public void SetLevelItems(ObservableCollection<LevelItem> value)
         {
-            levelItems = d;
+            levelItems = value;
         }
-        public LevelViewModel 퐩()
+        public LevelViewModel GetLevelViewModel()
         {
             return levelViewModel;
         }
-        public void 퐱(LevelViewModel d)
+        public void SetLevelViewModel(LevelViewModel value)
         {
-            levelViewModel = d;
+            levelViewModel = value;
         }
-        public ObservableCollection<FilterItem> 퐵()
+        public ObservableCollection<FilterItem> GetFilterItems()
         {
             return filterItems;
         }
-        public void 퐱(ObservableCollection<FilterItem> d)
+        public void SetFilterItems(ObservableCollection<FilterItem> value)
         {
-            filterItems = d;
+            filterItems = value;
         }
-        public FilterViewModel 푧()
+        public FilterViewModel GetFilterViewModel()
         {
             return filterViewModel;
         }
-        public void 퐱(FilterViewModel d)
+        public void SetFilterViewModel(FilterViewModel value)
         {
-            filterViewModel = d;
+            filterViewModel = value;
         }
-        public ObservableCollection<WorksetItem> 푔()
+        public ObservableCollection<WorksetItem> GetWorksetItems()
         {
             return worksetItems;
         }
-        public void 퐱(ObservableCollection<WorksetItem> d)
+        public void SetWorksetItems(ObservableCollection<WorksetItem> value)
         {
-            worksetItems = d;
+            worksetItems = value;
         }
-        public WorksetViewModel 푂()
+        public WorksetViewModel GetWorksetViewModel()
         {
             return worksetViewModel;
         }
-        public void 퐱(WorksetViewModel d)
+        public void SetWorksetViewModel(WorksetViewModel value)
         {
-            worksetViewModel = d;
+            worksetViewModel = value;
         }
-        public ObservableCollection<DesignOptionItem> 퐕()
+        public ObservableCollection<DesignOptionItem> GetDesignOptionItems()
         {
             return designOptionItems;
         }
-        public void 퐱(ObservableCollection<DesignOptionItem> d)
+        public void SetDesignOptionItems(ObservableCollection<DesignOptionItem> value)
         {
-            designOptionItems = d;
+            designOptionItems = value;
         }
-        public DesignOptionViewModel 푥()
+        public DesignOptionViewModel GetDesignOptionViewModel()
         {
             return designOptionViewModel;
         }
-        public void 퐱(DesignOptionViewModel d)
+        public void SetDesignOptionViewModel(DesignOptionViewModel value)
         {
-            designOptionViewModel = d;
+            designOptionViewModel = value;
         }
-        public ObservableCollection<CreatorItem> 퐑()
+        public ObservableCollection<CreatorItem> GetCreatorItems()
         {
             return creatorItems;
         }
-        public void 퐱(ObservableCollection<CreatorItem> d)
+        public void SetCreatorItems(ObservableCollection<CreatorItem> value)
         {
-            creatorItems = d;
+            creatorItems = value;
         }
-        public CreatorViewModel 푙()
+        public CreatorViewModel GetCreatorViewModel()
         {
             return creatorViewModel;
         }
-        public void 퐱(CreatorViewModel d)
+        public void SetCreatorViewModel(CreatorViewModel value)
         {
-            creatorViewModel = d;
+            creatorViewModel = value;
         }
-        public ObservableCollection<EditorItem> 푩()
+        public ObservableCollection<EditorItem> GetEditorItems()
         {
             return editorItems;
         }
-        public void 퐱(ObservableCollection<EditorItem> d)
+        public void SetEditorItems(ObservableCollection<EditorItem> value)
         {
-            editorItems = d;
+            editorItems = value;
         }
-        public EditorViewModel 폿()
+        public EditorViewModel GetEditorViewModel()
         {
             return editorViewModel;
         }
-        public void 퐱(EditorViewModel d)
+        public void SetEditorViewModel(EditorViewModel value)
         {
-            editorViewModel = d;
+            editorViewModel = value;
         }
-        public ObservableCollection<ElemNode> 퐘()
+        public ObservableCollection<ElemNode> GetRootNodes()
         {
             return rootNodes;
         }
-        public void 퐱(ObservableCollection<ElemNode> d)
+        public void SetRootNodes(ObservableCollection<ElemNode> value)
         {
-            rootNodes = d;
+            rootNodes = value;
         }
-        public Dictionary<int, ElemNode> 폾()
+        public Dictionary<int, ElemNode> GetAllNodes()
         {
             return allNodes;
         }
-        public void 퐱(Dictionary<int, ElemNode> d)
+        public void SetAllNodes(Dictionary<int, ElemNode> value)
         {
-            allNodes = d;
+            allNodes = value;
         }
-        public Dictionary<int, ElemNode> 푃()
+        public Dictionary<int, ElemNode> GetNodeLookupA()
         {
             return nodeLookupA;
         }
-        public void 퐴(Dictionary<int, ElemNode> d)
+        public void SetNodeLookupA(Dictionary<int, ElemNode> value)
         {
-            nodeLookupA = d;
+            nodeLookupA = value;
         }
-        public Dictionary<int, ElemNode> 퐻()
+        public Dictionary<int, ElemNode> GetSubGroupNodes()
         {
             return subGroupNodes;
         }
-        public void 푝(Dictionary<int, ElemNode> d)
+        public void SetSubGroupNodes(Dictionary<int, ElemNode> value)
         {
-            subGroupNodes = d;
+            subGroupNodes = value;
         }
-        public Dictionary<int, ElemNode> ax()
+        public Dictionary<int, ElemNode> GetGroupNodes()
         {
             return groupNodes;
         }
-        public void 퐩(Dictionary<int, ElemNode> d)
+        public void SetGroupNodes(Dictionary<int, ElemNode> value)
         {
-            groupNodes = d;
+            groupNodes = value;
         }
-        public Dictionary<int, ElemNode> 퐲()
+        public Dictionary<int, ElemNode> GetCategoryNodes()
         {
             return categoryNodes;
         }
-        public void 퐵(Dictionary<int, ElemNode> d)
+        public void SetCategoryNodes(Dictionary<int, ElemNode> value)
         {
-            categoryNodes = d;
+            categoryNodes = value;
         }
-        public Dictionary<int, ElemNode> 퐌()
+        public Dictionary<int, ElemNode> GetNodeLookupB()
         {
             return nodeLookupB;
         }
-        public void 푧(Dictionary<int, ElemNode> d)
+        public void SetNodeLookupB(Dictionary<int, ElemNode> value)
         {
-            nodeLookupB = d;
+            nodeLookupB = value;
         }
-        public Dictionary<int, ElemNode> 퐖()
+        public Dictionary<int, ElemNode> GetNodeLookupC()
         {
             return nodeLookupC;
         }
-        public void 푔(Dictionary<int, ElemNode> d)
+        public void SetNodeLookupC(Dictionary<int, ElemNode> value)
         {
-            nodeLookupC = d;
+            nodeLookupC = value;
         }
-        public Dictionary<string, int> 퐳()
+        public Dictionary<string, int> GetCategoryIds()
         {
             return categoryIds;
         }
-        public void 퐱(Dictionary<string, int> d)
+        public void SetCategoryIds(Dictionary<string, int> value)
         {
-            categoryIds = d;
+            categoryIds = value;
         }
-        public Dictionary<string, int> 퐢()
+        public Dictionary<string, int> GetGroupIds()
         {
             return groupIds;
         }
-        public void 퐴(Dictionary<string, int> d)
+        public void SetGroupIds(Dictionary<string, int> value)
         {
-            groupIds = d;
+            groupIds = value;
         }
-        public Dictionary<string, int> 푌()
+        public Dictionary<string, int> GetSubGroupIds()
         {
             return subGroupIds;
         }
-        public void 푝(Dictionary<string, int> d)
+        public void SetSubGroupIds(Dictionary<string, int> value)
         {
-            subGroupIds = d;
+            subGroupIds = value;
         }
-        public string 퐯()
+        public string GetNodeName1()
         {
             return nodeName1;
         }
-        public void 퐱(string d)
+        public void SetNodeName1(string value)
         {
-            nodeName1 = d;
+            nodeName1 = value;
         }
-        public int 퐄()
+        public int GetNodeId1()
         {
             return nodeId1;
         }
-        public void 퐱(int d)
+        public void SetNodeId1(int value)
         {
-            nodeId1 = d;
+            nodeId1 = value;
         }
-        public string 푆()
+        public string GetNodeName2()
         {
             return nodeName2;
         }
-        public void 퐴(string d)
+        public void SetNodeName2(string value)
         {
-            nodeName2 = d;
+            nodeName2 = value;
         }
-        public int 푗()
+        public int GetNodeId2()
         {
             return nodeId2;
         }
-        public void 퐴(int d)
+        public void SetNodeId2(int value)
         {
-            nodeId2 = d;
+            nodeId2 = value;
         }
-        public string 폵()
+        public string GetNodeName3()
         {
             return nodeName3;
         }
-        public void 푝(string d)
+        public void SetNodeName3(string value)
         {
-            nodeName3 = d;
+            nodeName3 = value;
         }
-        public int 푊()
+        public int GetNodeId3()
         {
             return nodeId3;
         }
-        public void 푝(int d)
+        public void SetNodeId3(int value)
         {
-            nodeId3 = d;
+            nodeId3 = value;
         }
-        public string 퐹()
+        public string GetNodeName4()
         {
             return nodeName4;
         }
-        public void 퐩(string d)
+        public void SetNodeName4(string value)
         {
-            nodeName4 = d;
+            nodeName4 = value;
         }
-        public int 푀()
+        public int GetNodeId4()
         {
             return nodeId4;
         }
-        public void 퐩(int d)
+        public void SetNodeId4(int value)
         {
-            nodeId4 = d;
+            nodeId4 = value;
         }
-        public string 퐦()
+        public string GetNodeName5()
         {
             return nodeName5;
         }
-        public void 퐵(string d)
+        public void SetNodeName5(string value)
         {
-            nodeName5 = d;
+            nodeName5 = value;
         }
-        public int 푞()
+        public int GetNodeId5()
         {
             return nodeId5;
         }
-        public void 퐵(int d)
+        public void SetNodeId5(int value)
         {
-            nodeId5 = d;
+            nodeId5 = value;
         }
-        public string 푄()
+        public string GetNodeName6()
         {
             return nodeName6;
         }
-        public void 푧(string d)
+        public void SetNodeName6(string value)
         {
-            nodeName6 = d;
+            nodeName6 = value;
         }
-        public int 푁()
+        public int GetNodeId6()
         {
             return nodeId6;
         }
-        public void 푧(int d)
+        public void SetNodeId6(int value)
         {
-            nodeId6 = d;
+            nodeId6 = value;
         }
-        public string 푉()
+        public string GetNodeName7()
         {
             return nodeName7;
         }
-        public void 푔(string d)
+        public void SetNodeName7(string value)
         {
-            nodeName7 = d;
+            nodeName7 = value;
         }
-        public int 푚()
+        public int GetNodeId7()
         {
             return nodeId7;
         }
-        public void 푔(int d)
+        public void SetNodeId7(int value)
         {
-            nodeId7 = d;
+            nodeId7 = value;
         }
-        public string 퐁()
+        public string GetNodeName8()
         {
             return nodeName8;
         }
-        public void 푂(string d)
+        public void SetNodeName8(string value)
         {
-            nodeName8 = d;
+            nodeName8 = value;
         }
-        public int 푖()
+        public int GetNodeId8()
         {
             return nodeId8;
         }
-        public void 푂(int d)
+        public void SetNodeId8(int value)
         {
-            nodeId8 = d;
+            nodeId8 = value;
         }
-        public string 푡()
+        public string GetNodeName9()
         {
             return nodeName9;
         }
-        public void 퐕(string d)
+        public void SetNodeName9(string value)
         {
-            nodeName9 = d;
+            nodeName9 = value;
         }
-        public int 퐙()
+        public int GetNodeId9()
         {
             return nodeId9;
         }
-        public void 퐕(int d)
+        public void SetNodeId9(int value)
         {
-            nodeId9 = d;
+            nodeId9 = value;
         }
-        public string 폰()
+        public string GetNodeName10()
         {
             return nodeName10;
         }
-        public void 푥(string d)
+        public void SetNodeName10(string value)
         {
-            nodeName10 = d;
+            nodeName10 = value;
         }
-        public int 푕()
+        public int GetNodeId10()
         {
             return nodeId10;
         }
-        public void 푥(int d)
+        public void SetNodeId10(int value)
         {
-            nodeId10 = d;
+            nodeId10 = value;
         }
-        public string 폯()
+        public string GetNodeName11()
         {
             return nodeName11;
         }
-        public void 퐑(string d)
+        public void SetNodeName11(string value)
         {
-            nodeName11 = d;
+            nodeName11 = value;
         }
-        public int 퐐()
+        public int GetNodeId11()
         {
             return nodeId11;
         }
-        public void 퐑(int d)
+        public void SetNodeId11(int value)
         {
-            nodeId11 = d;
+            nodeId11 = value;
         }
-        public string 푫()
+        public string GetNodeName12()
         {
             return nodeName12;
         }
-        public void 푙(string d)
+        public void SetNodeName12(string value)
         {
-            nodeName12 = d;
+            nodeName12 = value;
         }
-        public int 폴()
+        public int GetNodeId12()
         {
             return nodeId12;
         }
-        public void 푙(int d)
+        public void SetNodeId12(int value)
         {
-            nodeId12 = d;
+            nodeId12 = value;
         }
-        public string 퐨()
+        public string GetNodeName13()
         {
             return nodeName13;
         }
-        public void 푩(string d)
+        public void SetNodeName13(string value)
         {
-            nodeName13 = d;
+            nodeName13 = value;
         }
-        public int 푪()
+        public int GetNodeId13()
         {
             return nodeId13;
         }
-        public void 푩(int d)
+        public void SetNodeId13(int value)
         {
-            nodeId13 = d;
+            nodeId13 = value;
         }
-        public string 퐀()
+        public string GetNodeName14()
         {
             return nodeName14;
         }
-        public void 폿(string d)
+        public void SetNodeName14(string value)
         {
-            nodeName14 = d;
+            nodeName14 = value;
         }
-        public int 퐾()
+        public int GetNodeId14()
         {
             return nodeId14;
         }
-        public void 폿(int d)
+        public void SetNodeId14(int value)
         {
-            nodeId14 = d;
+            nodeId14 = value;
         }
-        public string 푏()
+        public string GetNodeName15()
         {
             return nodeName15;
         }
-        public void 퐘(string d)
+        public void SetNodeName15(string value)
         {
-            nodeName15 = d;
+            nodeName15 = value;
         }
-        public int 푅()
+        public int GetNodeId15()
         {
             return nodeId15;
         }
-        public void 퐘(int d)
+        public void SetNodeId15(int value)
         {
-            nodeId15 = d;
+            nodeId15 = value;
         }
-        public string 퐇()
+        public string GetNodeName16()
         {
             return nodeName16;
         }
-        public void 폾(string d)
+        public void SetNodeName16(string value)
         {
-            nodeName16 = d;
+            nodeName16 = value;
         }
-        public int 퐚()
+        public int GetNodeId16()
         {
             return nodeId16;
         }
-        public void 폾(int d)
+        public void SetNodeId16(int value)
         {
-            nodeId16 = d;
+            nodeId16 = value;
         }
-        public string 퐂()
+        public string GetNodeName17()
         {
             return nodeName17;
         }
-        public void 푃(string d)
+        public void SetNodeName17(string value)
         {
-            nodeName17 = d;
+            nodeName17 = value;
         }
-        public int 퐜()
+        public int GetNodeId17()
         {
             return nodeId17;
         }
-        public void 푃(int d)
+        public void SetNodeId17(int value)
         {
-            nodeId17 = d;
+            nodeId17 = value;
         }
-        public string 퐭()
+        public string GetNodeName18()
         {
             return nodeName18;
         }
-        public void 퐻(string d)
+        public void SetNodeName18(string value)
         {
-            nodeName18 = d;
+            nodeName18 = value;
         }
-        public int 퐞()
+        public int GetNodeId18()
         {
             return nodeId18;
         }
-        public void 퐻(int d)
+        public void SetNodeId18(int value)
         {
-            nodeId18 = d;
+            nodeId18 = value;
         }
-        public string 퐒()
+        public string GetNodeName19()
         {
             return nodeName19;
         }
-        public void ax(string d)
+        public void SetNodeName19(string value)
         {
-            nodeName19 = d;
+            nodeName19 = value;
         }
-        public int 푐()
+        public int GetNodeId19()
         {
             return nodeId19;
         }
-        public void ax(int d)
+        public void SetNodeId19(int value)
         {
-            nodeId19 = d;
+            nodeId19 = value;
         }
-        public string 푭()
+        public string GetNodeName20()
         {
             return nodeName20;
         }
-        public void 퐲(string d)
+        public void SetNodeName20(string value)
         {
-            nodeName20 = d;
+            nodeName20 = value;
         }
-        public int 푬()
+        public int GetNodeId20()
         {
             return nodeId20;
         }
-        public void 퐲(int d)
+        public void SetNodeId20(int value)
         {
-            nodeId20 = d;
+            nodeId20 = value;
         }
-        public string 퐆()
+        public string GetNodeName21()
         {
             return nodeName21;
         }
-        public void 퐌(string d)
+        public void SetNodeName21(string value)
         {
-            nodeName21 = d;
+            nodeName21 = value;
         }
-        public int 폻()
+        public int GetNodeId21()
         {
             return nodeId21;
         }
-        public void 퐌(int d)
+        public void SetNodeId21(int value)
         {
-            nodeId21 = d;
+            nodeId21 = value;
         }
-        public string 퐽()
+        public string GetNodeName22()
         {
             return nodeName22;
         }
-        public void 퐖(string d)
+        public void SetNodeName22(string value)
         {
-            nodeName22 = d;
+            nodeName22 = value;
         }
-        public int 푎()
+        public int GetNodeId22()
         {
             return nodeId22;
         }
-        public void 퐖(int d)
+        public void SetNodeId22(int value)
         {
-            nodeId22 = d;
+            nodeId22 = value;
         }
-        public string 푟()
+        public string GetNodeName23()
         {
             return nodeName23;
         }
-        public void 퐳(string d)
+        public void SetNodeName23(string value)
         {
-            nodeName23 = d;
+            nodeName23 = value;
         }
-        public int 퐈()
+        public int GetNodeId23()
         {
             return nodeId23;
         }
-        public void 퐳(int d)
+        public void SetNodeId23(int value)
         {
-            nodeId23 = d;
+            nodeId23 = value;
         }
-        public string 퐠()
+        public string GetNodeName24()
         {
             return nodeName24;
         }
-        public void 퐢(string d)
+        public void SetNodeName24(string value)
         {
-            nodeName24 = d;
+            nodeName24 = value;
         }
-        public int 퐉()
+        public int GetNodeId24()
         {
             return nodeId24;
         }
-        public void 퐢(int d)
+        public void SetNodeId24(int value)
         {
-            nodeId24 = d;
+            nodeId24 = value;
         }
-        public string 퐫()
+        public string GetNodeName25()
         {
             return nodeName25;
         }
-        public void 푌(string d)
+        public void SetNodeName25(string value)
         {
-            nodeName25 = d;
+            nodeName25 = value;
         }
-        public int 푢()
+        public int GetNodeId25()
         {
             return nodeId25;
         }
-        public void 푌(int d)
+        public void SetNodeId25(int value)
         {
-            nodeId25 = d;
+            nodeId25 = value;
         }
-        public IEnumerable<FamilyInstance> 푦()
+        public IEnumerable<FamilyInstance> GetFamilyInstances()
         {
             return familyInstances;
         }
-        public void 퐱(IEnumerable<FamilyInstance> d)
+        public void SetFamilyInstances(IEnumerable<FamilyInstance> value)
         {
-            familyInstances = d;
+            familyInstances = value;
         }
-        public List<int> 퐣()
+        public List<int> GetIdsA()
         {
             return idsA;
         }
-        public void 퐱(List<int> d)
+        public void SetIdsA(List<int> value)
         {
-            idsA = d;
+            idsA = value;
         }
-        public List<int> 푓()
+        public List<int> GetIdsB()
         {
             return idsB;
         }
-        public void 퐴(List<int> d)
+        public void SetIdsB(List<int> value)
         {
-            idsB = d;
+            idsB = value;
         }
-        public List<int> 퐋()
+        public List<int> GetIdsC()
         {
             return idsC;
         }
-        public void 푝(List<int> d)
+        public void SetIdsC(List<int> value)
         {
-            idsC = d;
+            idsC = value;
         }
-        public WorksetTable 퐧()
+        public WorksetTable GetWorksetTable()
         {
             return worksetTable;
         }
-        public void 퐱(WorksetTable d)
+        public void SetWorksetTable(WorksetTable value)
         {
-            worksetTable = d;
+            worksetTable = value;
         }
-        public void 퐱(ElemNode d)
+        public void AddNode(ElemNode node)
         {
             // A node whose id is already present is ignored entirely: it is not linked to a parent
             // and does not replace the stored node, so a hash collision between two names silently
             // drops the second node.
-            if (!폾().ContainsKey(d.Id))
+            if (!GetAllNodes().ContainsKey(node.Id))
             {
                 // A ParentId of -2 marks the project root, which has no parent and is only added
                 // to the table.
-                if (d.ParentId != -2)
+                if (node.ParentId != -2)
                 {
                     // A parent id that is not yet in the table throws KeyNotFoundException, so
                     // parents must always be added before their children.
-                    ElemNode parent = 폾()[d.ParentId];
-                    d._parent = parent;
+                    ElemNode parent = GetAllNodes()[node.ParentId];
+                    node._parent = parent;
                     // Children of the root keep their own IsModel flag; deeper nodes inherit it
                     // from their parent, so a group under a model category becomes a model node
                     // too.
                     if (parent.Type != a.af.퐴퐍())
                     {
-                        d.IsModel = parent.IsModel;
+                        node.IsModel = parent.IsModel;
                     }
-                    parent.Children.Add(d);
+                    parent.Children.Add(node);
                 }
-                폾()[d.Id] = d;
+                GetAllNodes()[node.Id] = node;
             }
         }
         /// <summary>
-        /// Builds the root, fixed category nodes and one group. It must run before 퐱(DocTree) and 퐴(DocTree),
+        /// Builds the root, fixed category nodes and one group. It must run before AddGroupNodes and AddViewGroupNodes,
         /// which read the ids stored here.
         /// </summary>
-        public static void 퐱(Document d, DocTree e)
+        public static void AddRootNodes(Document doc, DocTree tree)
         {
-            string nam = d.Title;
+            string rootName = doc.Title;
             // Family documents have no project information, so they keep the document title as the
             // root name.
-            if (!d.IsFamilyDocument)
+            if (!doc.IsFamilyDocument)
             {
                 // First() throws if no ProjectInfo element exists. An empty BuildingName falls
                 // back to the title.
-                var pInfo = new FilteredElementCollector(d).OfClass(typeof(ProjectInfo)).Cast<ProjectInfo>().First();
+                var pInfo = new FilteredElementCollector(doc).OfClass(typeof(ProjectInfo)).Cast<ProjectInfo>().First();
                 if (pInfo.BuildingName.Length > 0)
                 {
-                    nam = pInfo.BuildingName;
+                    rootName = pInfo.BuildingName;
                 }
             }
-            ElemNode item1 = new ElemNode
+            ElemNode rootNode = new ElemNode
             {
                 Id = -1,
-                Name = nam,
+                Name = rootName,
                 Type = a.af.퐴퐍(),
                 ParentId = -2,
                 IsExpanded = true,
@@ -713,187 +713,187 @@ namespace ModelBrowser
             };
             // The root is added to the visible root list and to the node table. It must be in the
             // table before any category, because categories use ParentId -1.
-            e.퐘().Add(item1);
-            e.퐱(item1);
+            tree.GetRootNodes().Add(rootNode);
+            tree.AddNode(rootNode);
             // The category table is filled from the document only when empty, so later calls keep
             // the cached names. Add throws on a duplicate category name.
-            if (e.퐳().Count == 0)
+            if (tree.GetCategoryIds().Count == 0)
             {
-                foreach (Category item in d.Settings.Categories)
+                foreach (Category category in doc.Settings.Categories)
                 {
-                    e.퐳().Add(item.Name, item.Id.IntegerValue);
+                    tree.GetCategoryIds().Add(category.Name, category.Id.IntegerValue);
                 }
             }
             // Each setter pair stores a name and then the id of the node created for it. The id
             // step reads the name through the getter, so the order matters.
-            e.푔(a.af.푝퐜());
-            e.푔(AddCategoryNode(e.푉(), e, true).Id);
-            e.폿(a.af.퐴폻());
-            e.폿(AddCategoryNode(e.퐀(), e, true).Id);
-            e.퐘(a.af.푝퐭());
-            e.퐘(AddCategoryNode(e.푏(), e, false).Id);
-            e.폾(a.af.푝퐞());
-            e.폾(AddCategoryNode(e.퐇(), e, true).Id);
-            e.푃(a.af.푝퐒());
-            e.푃(AddCategoryNode(e.퐂(), e, true).Id);
-            e.퐢(a.af.푝푐());
-            e.퐢(AddCategoryNode(e.퐠(), e, false).Id);
+            tree.SetNodeName7(a.af.푝퐜());
+            tree.SetNodeId7(AddCategoryNode(tree.GetNodeName7(), tree, true).Id);
+            tree.SetNodeName14(a.af.퐴폻());
+            tree.SetNodeId14(AddCategoryNode(tree.GetNodeName14(), tree, true).Id);
+            tree.SetNodeName15(a.af.푝퐭());
+            tree.SetNodeId15(AddCategoryNode(tree.GetNodeName15(), tree, false).Id);
+            tree.SetNodeName16(a.af.푝퐞());
+            tree.SetNodeId16(AddCategoryNode(tree.GetNodeName16(), tree, true).Id);
+            tree.SetNodeName17(a.af.푝퐒());
+            tree.SetNodeId17(AddCategoryNode(tree.GetNodeName17(), tree, true).Id);
+            tree.SetNodeName24(a.af.푝푐());
+            tree.SetNodeId24(AddCategoryNode(tree.GetNodeName24(), tree, false).Id);
             // This group is attached to the category created just above, so it must follow that
             // category.
-            e.푌(a.af.푝푐());
-            e.푌(AddGroupNode(e.퐠(), e.퐫(), e));
+            tree.SetNodeName25(a.af.푝푐());
+            tree.SetNodeId25(AddGroupNode(tree.GetNodeName24(), tree.GetNodeName25(), tree));
         }
-        static ElemNode AddCategoryNode(string d, DocTree e, bool o)
+        static ElemNode AddCategoryNode(string name, DocTree tree, bool isModel)
         {
             // Category ids are derived from the name's hash times App.퐽, so the same name always
             // gives the same id within one process. string.GetHashCode is randomized per process
             // in .NET 8, so these ids are not stable across sessions and must not be persisted.
             // The multiplication can overflow and wrap, and two names can map to the same id.
-            int num = (a.af.푉() + d + a.af.푚()).GetHashCode() * App.퐽;
-            ElemNode item = new ElemNode
+            int id = (a.af.푉() + name + a.af.푚()).GetHashCode() * App.퐽;
+            ElemNode node = new ElemNode
             {
-                Id = num,
-                Name = d,
+                Id = id,
+                Name = name,
                 Type = a.af.푁(),
                 ParentId = -1,
-                IsModel = o
+                IsModel = isModel
             };
-            e.퐱(item);
-            e.퐲()[num] = item;
-            e.퐳()[d] = num;
-            return item;
+            tree.AddNode(node);
+            tree.GetCategoryNodes()[id] = node;
+            tree.GetCategoryIds()[name] = id;
+            return node;
         }
         /// <summary>
         /// Adds group nodes only for categories whose names are present in the category table.
         /// Absent categories leave their name and id fields unchanged.
         /// </summary>
-        public static void 퐱(DocTree d)
+        public static void AddGroupNodes(DocTree tree)
         {
-            if (d.퐳().ContainsKey(a.af.푄()))
+            if (tree.GetCategoryIds().ContainsKey(a.af.푄()))
             {
-                d.퐻(a.af.푝푭());
-                d.퐻(AddGroupNode(a.af.푄(), d.퐭(), d));
-                d.퐌(a.af.푝푬());
-                d.퐌(AddGroupNode(a.af.푄(), d.퐆(), d));
+                tree.SetNodeName18(a.af.푝푭());
+                tree.SetNodeId18(AddGroupNode(a.af.푄(), tree.GetNodeName18(), tree));
+                tree.SetNodeName21(a.af.푝푬());
+                tree.SetNodeId21(AddGroupNode(a.af.푄(), tree.GetNodeName21(), tree));
             }
-            if (d.퐳().ContainsKey(a.af.푝퐜()))
+            if (tree.GetCategoryIds().ContainsKey(a.af.푝퐜()))
             {
-                d.푂(a.af.푝퐆());
-                d.푂(AddGroupNode(d.푉(), d.퐁(), d));
-                d.퐕(a.af.푝폻());
-                d.퐕(AddGroupNode(d.푉(), d.푡(), d));
+                tree.SetNodeName8(a.af.푝퐆());
+                tree.SetNodeId8(AddGroupNode(tree.GetNodeName7(), tree.GetNodeName8(), tree));
+                tree.SetNodeName9(a.af.푝폻());
+                tree.SetNodeId9(AddGroupNode(tree.GetNodeName7(), tree.GetNodeName9(), tree));
             }
-            if (d.퐳().ContainsKey(a.af.폸()))
+            if (tree.GetCategoryIds().ContainsKey(a.af.폸()))
             {
-                d.퐩(a.af.푝퐽());
-                d.퐩(AddGroupNode(a.af.폸(), d.퐹(), d));
-                d.퐱(a.af.푝푎());
-                d.퐱(AddGroupNode(a.af.폸(), d.퐯(), d));
+                tree.SetNodeName4(a.af.푝퐽());
+                tree.SetNodeId4(AddGroupNode(a.af.폸(), tree.GetNodeName4(), tree));
+                tree.SetNodeName1(a.af.푝푎());
+                tree.SetNodeId1(AddGroupNode(a.af.폸(), tree.GetNodeName1(), tree));
             }
-            if (d.퐳().ContainsKey(a.af.퐍()))
+            if (tree.GetCategoryIds().ContainsKey(a.af.퐍()))
             {
-                d.퐵(a.af.푝푟());
-                d.퐵(AddGroupNode(a.af.퐍(), d.퐦(), d));
-                d.퐴(a.af.푝퐈());
-                d.퐴(AddGroupNode(a.af.퐍(), d.푆(), d));
+                tree.SetNodeName5(a.af.푝푟());
+                tree.SetNodeId5(AddGroupNode(a.af.퐍(), tree.GetNodeName5(), tree));
+                tree.SetNodeName2(a.af.푝퐈());
+                tree.SetNodeId2(AddGroupNode(a.af.퐍(), tree.GetNodeName2(), tree));
             }
-            if (d.퐳().ContainsKey(a.af.푇()))
+            if (tree.GetCategoryIds().ContainsKey(a.af.푇()))
             {
-                d.푧(a.af.푝퐠());
-                d.푧(AddGroupNode(a.af.푇(), d.푄(), d));
-                d.푝(a.af.푝퐉());
-                d.푝(AddGroupNode(a.af.푇(), d.폵(), d));
+                tree.SetNodeName6(a.af.푝퐠());
+                tree.SetNodeId6(AddGroupNode(a.af.푇(), tree.GetNodeName6(), tree));
+                tree.SetNodeName3(a.af.푝퐉());
+                tree.SetNodeId3(AddGroupNode(a.af.푇(), tree.GetNodeName3(), tree));
             }
         }
-        static int AddGroupNode(string d, string e, DocTree o)
+        static int AddGroupNode(string categoryName, string groupName, DocTree tree)
         {
             // The category name must already be a key in the name-to-id table, or this throws
             // KeyNotFoundException.
-            int num = o.퐳()[d];
+            int categoryId = tree.GetCategoryIds()[categoryName];
             // The group id hashes the parent category id concatenated with the group name. For
             // example, a parent id of 42 and a name "Walls" hash the string "42Walls", so equal
             // names under different categories get different ids.
-            int num2 = (num + e).GetHashCode() * App.퐽;
-            ElemNode item = new ElemNode
+            int id = (categoryId + groupName).GetHashCode() * App.퐽;
+            ElemNode node = new ElemNode
             {
-                Id = num2,
-                Name = e,
+                Id = id,
+                Name = groupName,
                 Type = a.af.퐟(),
-                ParentId = num
+                ParentId = categoryId
             };
-            ElemNode elemNode = null;
+            ElemNode categoryNode = null;
             // If the category id is missing from the node table, a category node is created here,
             // and the group node is hung under its id.
-            o.폾().TryGetValue(num, out elemNode);
-            if (elemNode == null)
+            tree.GetAllNodes().TryGetValue(categoryId, out categoryNode);
+            if (categoryNode == null)
             {
-                elemNode = AddCategoryNode(d, o, false);
-                item.ParentId = elemNode.Id;
+                categoryNode = AddCategoryNode(categoryName, tree, false);
+                node.ParentId = categoryNode.Id;
             }
-            // The group must be added after its category exists, because 퐱(ElemNode) looks up the
+            // The group must be added after its category exists, because AddNode looks up the
             // parent by id.
-            o.퐱(item);
-            o.ax()[num2] = item;
+            tree.AddNode(node);
+            tree.GetGroupNodes()[id] = node;
             // Group names share one name-to-id table, so a repeated name overwrites the earlier
             // id. Later sub-group lookups by that name then resolve to the last group added.
-            o.퐢()[e] = num2;
-            return num2;
+            tree.GetGroupIds()[groupName] = id;
+            return id;
         }
         /// <summary>
-        /// Adds sub-groups under groups whose names were set by 퐱(DocTree). A null group name means that
+        /// Adds sub-groups under groups whose names were set by AddGroupNodes. A null group name means that
         /// group was never created, so the branch is skipped.
         /// </summary>
-        public static void 퐴(DocTree d)
+        public static void AddViewGroupNodes(DocTree tree)
         {
-            if (d.퐭() != null)
+            if (tree.GetNodeName18() != null)
             {
-                d.ax(a.af.푝퐫());
-                d.ax(AddSubGroupNode(d.퐭(), d.퐒(), d));
-                d.퐲(a.af.푝푢());
-                d.퐲(AddSubGroupNode(d.퐭(), d.푭(), d));
+                tree.SetNodeName19(a.af.푝퐫());
+                tree.SetNodeId19(AddSubGroupNode(tree.GetNodeName18(), tree.GetNodeName19(), tree));
+                tree.SetNodeName20(a.af.푝푢());
+                tree.SetNodeId20(AddSubGroupNode(tree.GetNodeName18(), tree.GetNodeName20(), tree));
             }
-            if (d.퐆() != null)
+            if (tree.GetNodeName21() != null)
             {
-                d.퐖(a.af.푝퐫());
-                d.퐖(AddSubGroupNode(d.퐆(), d.퐽(), d));
-                d.퐳(a.af.푝푢());
-                d.퐳(AddSubGroupNode(d.퐆(), d.푟(), d));
+                tree.SetNodeName22(a.af.푝퐫());
+                tree.SetNodeId22(AddSubGroupNode(tree.GetNodeName21(), tree.GetNodeName22(), tree));
+                tree.SetNodeName23(a.af.푝푢());
+                tree.SetNodeId23(AddSubGroupNode(tree.GetNodeName21(), tree.GetNodeName23(), tree));
             }
-            if (d.퐁() != null)
+            if (tree.GetNodeName8() != null)
             {
-                d.푥(a.af.푝푦());
-                d.푥(AddSubGroupNode(d.퐁(), d.폰(), d));
-                d.푙(a.af.푝퐣());
-                d.푙(AddSubGroupNode(d.퐁(), d.푫(), d));
+                tree.SetNodeName10(a.af.푝푦());
+                tree.SetNodeId10(AddSubGroupNode(tree.GetNodeName8(), tree.GetNodeName10(), tree));
+                tree.SetNodeName12(a.af.푝퐣());
+                tree.SetNodeId12(AddSubGroupNode(tree.GetNodeName8(), tree.GetNodeName12(), tree));
             }
-            if (d.푡() != null)
+            if (tree.GetNodeName9() != null)
             {
-                d.퐑(a.af.푝푓());
-                d.퐑(AddSubGroupNode(d.푡(), d.폯(), d));
-                d.푩(a.af.푝퐋());
-                d.푩(AddSubGroupNode(d.푡(), d.퐨(), d));
+                tree.SetNodeName11(a.af.푝푓());
+                tree.SetNodeId11(AddSubGroupNode(tree.GetNodeName9(), tree.GetNodeName11(), tree));
+                tree.SetNodeName13(a.af.푝퐋());
+                tree.SetNodeId13(AddSubGroupNode(tree.GetNodeName9(), tree.GetNodeName13(), tree));
             }
         }
-        static int AddSubGroupNode(string d, string e, DocTree o)
+        static int AddSubGroupNode(string groupName, string subGroupName, DocTree tree)
         {
             // The parent group name must already be in the group name table, so this must run
-            // after 퐱(DocTree) has created the groups.
-            int num = o.퐢()[d];
+            // after AddGroupNodes has created the groups.
+            int groupId = tree.GetGroupIds()[groupName];
             // Ids are derived the same way as for groups (parent id plus name, hashed and scaled),
             // with the same collision and per-process limits.
-            int num2 = (num + e).GetHashCode() * App.퐽;
-            ElemNode item = new ElemNode
+            int id = (groupId + subGroupName).GetHashCode() * App.퐽;
+            ElemNode node = new ElemNode
             {
-                Id = num2,
-                Name = e,
+                Id = id,
+                Name = subGroupName,
                 Type = a.af.퐔(),
-                ParentId = num
+                ParentId = groupId
             };
-            o.퐱(item);
-            o.퐻()[num2] = item;
+            tree.AddNode(node);
+            tree.GetSubGroupNodes()[id] = node;
             // Sub-group names also share one table, so a duplicate name keeps only the last id.
-            o.푌()[e] = num2;
-            return num2;
+            tree.GetSubGroupIds()[subGroupName] = id;
+            return id;
         }
         /// <summary>
         /// Resets the tree and lookups so they can be rebuilt. The phase, level and other item
@@ -901,30 +901,30 @@ namespace ModelBrowser
         /// id lookups are left as they are. Because the category name table is cleared, the next
         /// build refills it from the document.
         /// </summary>
-        public static void 푝(DocTree d)
+        public static void Clear(DocTree tree)
         {
-            d.퐘().Clear();
-            d.폾().Clear();
-            d.퐳().Clear();
-            d.퐢().Clear();
-            d.푌().Clear();
-            d.퐣().Clear();
-            d.퐣().Clear();
-            d.푓().Clear();
-            d.퐋().Clear();
-            d.퐱((IEnumerable<FamilyInstance>)null);
-            d.퐱((WorksetTable)null);
+            tree.GetRootNodes().Clear();
+            tree.GetAllNodes().Clear();
+            tree.GetCategoryIds().Clear();
+            tree.GetGroupIds().Clear();
+            tree.GetSubGroupIds().Clear();
+            tree.GetIdsA().Clear();
+            tree.GetIdsA().Clear();
+            tree.GetIdsB().Clear();
+            tree.GetIdsC().Clear();
+            tree.SetFamilyInstances(null);
+            tree.SetWorksetTable(null);
         }
         /// <summary>
         /// Reports whether an id belongs to a cached phase, level or design option. The phase,
         /// level and design option collections must be set first, or this throws
         /// NullReferenceException.
         /// </summary>
-        public bool 퐯(int d)
+        public bool ContainsSettingId(int id)
         {
-            return this.퐱().Select(new Func<PhaseItem, int>(_ => _.Id)).Contains(d) || 
-                this.푝().Select(new Func<LevelItem, int>(_ => _.Id)).Contains(d) ||
-                this.퐕().Select(new Func<DesignOptionItem, int>(_ => _.Id)).Contains(d);
+            return this.GetPhaseItems().Select(new Func<PhaseItem, int>(_ => _.Id)).Contains(id) || 
+                this.GetLevelItems().Select(new Func<LevelItem, int>(_ => _.Id)).Contains(id) ||
+                this.GetDesignOptionItems().Select(new Func<DesignOptionItem, int>(_ => _.Id)).Contains(id);
         }
         /// <summary>
         /// The collections below start empty, so Clear and the lookups work before any setter runs.
