@@ -26,60 +26,60 @@ namespace ModelBrowser
         private readonly UIDocument _uiDocument;
         private static ParameterFilterElement _parameterFilter;
 
-        public static int 퐅 = -1;
-        public static int 폳 = -1;
-        public static int 푛 = -1;
-        public static int 퐊 = -1;
-        public static int 폺 = -1;
-        public static int 푘 = -1;
-        public static int 퐎 = -1;
+        public static int phaseId = -1;
+        public static int levelId = -1;
+        public static int filterId = -1;
+        public static int worksetId = -1;
+        public static int optionId = -1;
+        public static int creatorId = -1;
+        public static int editorId = -1;
 
         private 퐩 _handler;
         private 퐵 _commandRunner;
 
-        public DocTree 퐺;
-        public ObservableCollection<ElemNode> 퐥;
-        public ElementTreeViewModel 푠;
-        public static string 퐟 = a.af.퐴퐺();
-        public bool 퐔 = false;
-        public string 폱 = a.af.퐣();
-        public bool 퐃 = false;
+        public DocTree docTree;
+        public ObservableCollection<ElemNode> elemNodes;
+        public ElementTreeViewModel viewModel;
+        public static string defaultSearchText = a.af.퐴퐺();
+        public bool textCleared = false;
+        public string action = a.af.퐣();
+        public bool formLoaded = false;
 
         public string 표 = a.af.퐴퐡();
-        public List<ElemNode> 폼 = new List<ElemNode>();
-        public List<ElemNode> 퐪 = new List<ElemNode>();
-        public List<ElemNode> 퐷 = new List<ElemNode>();
-        public List<ElemNode> 퐮 = new List<ElemNode>();
-        public List<ElemNode> 푋 = new List<ElemNode>();
-        public List<ElemNode> 퐏 = new List<ElemNode>();
+        public List<ElemNode> selectedInstanceNodes = new List<ElemNode>();
+        public List<ElemNode> selectedTypeNodes = new List<ElemNode>();
+        public List<ElemNode> selectedFamNodes = new List<ElemNode>();
+        public List<ElemNode> selectedCatNodes = new List<ElemNode>();
+        public List<ElemNode> selectedProjectNodes = new List<ElemNode>();
+        public List<ElemNode> topLevelCheckedNodes = new List<ElemNode>();
 
-        public int 푣 = -1;
+        public int selectedIdInt = -1;
 
-        public static ElemNode 퐝;
-        public static ElemNode 퐛;
+        public static ElemNode selectedNode;
+        public static ElemNode checkedNode;
 
-        public TreeViewItem 퐰;
-        public TreeViewItem 퐤;
-        public double 폮;
+        public TreeViewItem selectedTreeItem;
+        public TreeViewItem expandedTreeItem;
+        public double expandedItemHeight;
 
-        public ElemNode 퐿;
+        public ElemNode expandedPlaceholderNode;
 
         private static bool _scrolledToLast = false;
 
-        public ElemNode 퐴퐱;
+        public ElemNode LastCheckedNode;
 
-        public ElemNode 퐴퐴;
-        public static TreeViewItem 퐴푝;
-        public 푂 퐴푙;
-        public static List<int> 퐴퐵 = null;
-        public static List<int> 퐴푧 = null;
+        public ElemNode LastUncheckedNode;
+        public static TreeViewItem selectedItem;
+        public 푂 filter;
+        public static List<int> visibleIdInts = null;
+        public static List<int> selectedIdInts = null;
 
-        public static Dictionary<int, bool> 퐴푔 = new Dictionary<int, bool>();
+        public static Dictionary<int, bool> visCache = new Dictionary<int, bool>();
 
-        public static int 퐴푂 = 0;
-        public static int 퐴퐕 = 1;
-        public static int 퐴푥 = 1;
-        public static bool 퐴퐑 = false;
+        public static int visIndex = 0;
+        public static int visStep = 1;
+        public static int visLastStepIndex = 1;
+        public static bool justFilteredTree = false;
 
         /// <summary>
         /// Builds the window against the active document: filter settings begin at their "no
@@ -99,27 +99,27 @@ namespace ModelBrowser
             settings.푧(-1);
             settings.푔(-1);
             settings.퐱(a.af.퐣());
-            퐴푙 = settings;
+            filter = settings;
             _uiApplication = uiApplication;
             _uiDocument = uiApplication.ActiveUIDocument;
             _document = _uiDocument.Document;
-            퐺 = App.폶[App.퐨];
+            docTree = App.폶[App.퐨];
             InitializeComponent();
             // The first filter pass runs here, before the view model and DataContext exist, so it
             // sets node visibility on the raw node set.
-            퐱();
-            푠 = new ElementTreeViewModel(퐺.GetRootNodes());
-            DataContext = 푠;
-            PhaseComboBox.DataContext = 퐺.GetPhaseViewModel();
-            LevelComboBox.DataContext = 퐺.GetLevelViewModel();
-            FilterComboBox.DataContext = 퐺.GetFilterViewModel();
-            WorksetComboBox.DataContext = 퐺.GetWorksetViewModel();
-            OptionComboBox.DataContext = 퐺.GetDesignOptionViewModel();
-            CreatorComboBox.DataContext = 퐺.GetCreatorViewModel();
-            EditorComboBox.DataContext = 퐺.GetEditorViewModel();
-            SearchTextBox.Text = 퐟;
+            FilterTree();
+            viewModel = new ElementTreeViewModel(docTree.GetRootNodes());
+            DataContext = viewModel;
+            PhaseComboBox.DataContext = docTree.GetPhaseViewModel();
+            LevelComboBox.DataContext = docTree.GetLevelViewModel();
+            FilterComboBox.DataContext = docTree.GetFilterViewModel();
+            WorksetComboBox.DataContext = docTree.GetWorksetViewModel();
+            OptionComboBox.DataContext = docTree.GetDesignOptionViewModel();
+            CreatorComboBox.DataContext = docTree.GetCreatorViewModel();
+            EditorComboBox.DataContext = docTree.GetEditorViewModel();
+            SearchTextBox.Text = defaultSearchText;
             // When 퐼 is above the 폲 threshold, the sync checkbox starts unchecked. Its Checked
-            // handler asks the user only after 퐃 is set in Window_Loaded, so this change raises no
+            // handler asks the user only after formLoaded is set in Window_Loaded, so this change raises no
             // prompt.
             if (App.퐼 > App.폲) SyncSelectionCheckBox.IsChecked = false;
             _handler = handler;
@@ -132,66 +132,66 @@ namespace ModelBrowser
         /// Afterwards it recounts type, group and top-level nodes, then the root at key -1. That
         /// root must exist in the node dictionary.
         /// </summary>
-        public void 퐱()
+        public void FilterTree()
         {
             // App.폵 is raised for the duration of the pass and cleared before the tree view
             // refresh.
             App.폵 = true;
-            // The scope lists are fetched once per pass. Null means "no restriction", so 퐱(node)
+            // The scope lists are fetched once per pass. Null means "no restriction", so NodeIsRequired(node)
             // skips the membership test entirely.
-            퐴퐵 = 퐴푙.퐱() == 퐕.퐴퐚 ? App.퐩() : null;
-            퐴푧 = 퐴푙.퐱() == 퐕.퐴퐂 ? App.퐵() : null;
+            visibleIdInts = filter.퐱() == 퐕.퐴퐚 ? App.퐩() : null;
+            selectedIdInts = filter.퐱() == 퐕.퐴퐂 ? App.퐵() : null;
 
             List<int> typeIds = new List<int>();
             List<int> groupIds = new List<int>();
             List<int> topIds = new List<int>();
 
-            var nodes = 퐺.GetAllNodes();
+            var nodes = docTree.GetAllNodes();
             퐘 progress = null;
 
             // A progress window is shown only when a parameter filter is chosen, since that path
-            // checks every element in the document. 퐴퐕 is the number of 푭-type nodes per tick,
+            // checks every element in the document. visStep is the number of 푭-type nodes per tick,
             // e.g. 폷 = 2000 gives 2000 / 20 = 100 nodes per step.
-            if (퐴푙.퐵() != -1)
+            if (filter.퐵() != -1)
             {
-                _parameterFilter = _document.GetElement(new ElementId(퐴푙.퐵())) as ParameterFilterElement;
+                _parameterFilter = _document.GetElement(new ElementId(filter.퐵())) as ParameterFilterElement;
                 var step = 20;
                 progress = App.퐱(a.af.퐴퐬(), step + 1);
-                퐴퐕 = App.폷 / step;
+                visStep = App.폷 / step;
             }
             else
             {
                 _parameterFilter = null;
             }
 
-            // The visibility cache is cleared on every pass. Within a pass, 퐴(node) may store true
+            // The visibility cache is cleared on every pass. Within a pass, HasVisibleChildren(node) may store true
             // for a child before the main loop reaches it, and the loop then reuses that value.
-            퐴푔.Clear();
-            퐴푂 = 0;
-            퐴푥 = 1;
+            visCache.Clear();
+            visIndex = 0;
+            visLastStepIndex = 1;
             foreach (var pair in nodes)
             {
                 var node = pair.Value;
                 if (node.Type == a.af.푭())
                 {
-                    퐴푂++;
-                    // One tick is counted once more than 퐴퐕 nodes have passed since the last one,
+                    visIndex++;
+                    // One tick is counted once more than visStep nodes have passed since the last one,
                     // so the bar sees about 20 updates, matching the step + 1 maximum.
-                    if (progress != null && 퐴푂 - 퐴푥 > 퐴퐕)
+                    if (progress != null && visIndex - visLastStepIndex > visStep)
                     {
                         progress.퐱();
-                        퐴푥 = 퐴푂;
+                        visLastStepIndex = visIndex;
                     }
                 }
 
-                if (퐴푔.ContainsKey(node.Id))
+                if (visCache.ContainsKey(node.Id))
                 {
-                    node.Visible = 퐴푔[node.Id];
+                    node.Visible = visCache[node.Id];
                 }
                 else
                 {
-                    node.Visible = 퐱(node);
-                    퐴푔[node.Id] = node.Visible;
+                    node.Visible = NodeIsRequired(node);
+                    visCache[node.Id] = node.Visible;
                 }
 
                 // Only visible nodes are queued for recounting. Hidden aggregate nodes keep their
@@ -217,7 +217,7 @@ namespace ModelBrowser
 
             App.폵 = false;
             ((CollectionView) ElementTree.Items).Refresh();
-            퐴퐑 = true;
+            justFilteredTree = true;
 
             if (progress != null)
             {
@@ -230,59 +230,59 @@ namespace ModelBrowser
         /// Every other type, except the always-visible 퐴퐍 type, is visible only if some descendant
         /// is visible.
         /// </summary>
-        public bool 퐱(ElemNode node)
+        public bool NodeIsRequired(ElemNode node)
         {
             var type = node.Type;
             if (type == a.af.퐴퐍())
                 return true;
 
-            if (퐴푙.퐴() == 푥.퐴퐭 && !node.IsModel)
+            if (filter.퐴() == 푥.퐴퐭 && !node.IsModel)
                 return false;
 
-            if (퐴푙.퐴() == 푥.퐴퐞 && node.IsModel)
+            if (filter.퐴() == 푥.퐴퐞 && node.IsModel)
                 return false;
 
             if (type == a.af.푭())
             {
-                if (퐴퐵 != null)
+                if (visibleIdInts != null)
                 {
-                    if (!퐴퐵.Contains(node.Id)) return false;
+                    if (!visibleIdInts.Contains(node.Id)) return false;
                 }
 
-                if (퐴푧 != null)
+                if (selectedIdInts != null)
                 {
-                    if (!퐴푧.Contains(node.Id)) return false;
+                    if (!selectedIdInts.Contains(node.Id)) return false;
                 }
 
-                if (퐅 != -1)
-                    if (node.PhaseId != 퐅)
+                if (phaseId != -1)
+                    if (node.PhaseId != phaseId)
                         return false;
-                if (폳 != -1)
-                    if (node.LevelId != 폳)
-                        return false;
-
-                if (퐊 != -1)
-                    if (node.WorksetId != 퐊)
+                if (levelId != -1)
+                    if (node.LevelId != levelId)
                         return false;
 
-                if (폺 != -1)
-                    if (node.OptionId != 폺)
-                        return false;
-                if (푘 != -1)
-                    if (node.CreatorId != 푘)
+                if (worksetId != -1)
+                    if (node.WorksetId != worksetId)
                         return false;
 
-                if (퐎 != -1)
-                    if (node.EditorId != 퐎)
+                if (optionId != -1)
+                    if (node.OptionId != optionId)
+                        return false;
+                if (creatorId != -1)
+                    if (node.CreatorId != creatorId)
+                        return false;
+
+                if (editorId != -1)
+                    if (node.EditorId != editorId)
                         return false;
 
                 // Search text is compared in lowercase; SearchButton_Click stores it lowercased. A
                 // node also matches when any ancestor's name contains the text, so searching a
                 // group name keeps all of its elements.
-                if (퐴푙.푥() != a.af.퐣())
+                if (filter.푥() != a.af.퐣())
                 {
-                    var nameMismatch = !node.Name.ToLower().Contains(퐴푙.푥());
-                    var parentMismatch = !퐱(node._parent, 퐴푙.푥());
+                    var nameMismatch = !node.Name.ToLower().Contains(filter.푥());
+                    var parentMismatch = !ParentsHasKeyword(node._parent, filter.푥());
                     if (nameMismatch && parentMismatch)
                         return false;
                 }
@@ -292,14 +292,14 @@ namespace ModelBrowser
                 // element; the cheaper id comparisons reject most nodes first.
                 if (_parameterFilter != null)
                 {
-                    var selectedFilter = 퐺.GetFilterViewModel().SelectedItem;
+                    var selectedFilter = docTree.GetFilterViewModel().SelectedItem;
                     if (!App.퐱(node.Id, selectedFilter, _parameterFilter, _document))
                     {
                         return false;
                     }
                 }
             }
-            else return 퐴(node);
+            else return HasVisibleChildren(node);
 
             return true;
         }
@@ -309,17 +309,17 @@ namespace ModelBrowser
         /// matching child is written to the cache, so siblings that were not visited are still
         /// evaluated later in the main loop.
         /// </summary>
-        public bool 퐴(ElemNode node)
+        public bool HasVisibleChildren(ElemNode node)
         {
             foreach (var child in node.Children)
             {
-                if (퐱(child))
+                if (NodeIsRequired(child))
                 {
-                    퐴푔[child.Id] = true;
+                    visCache[child.Id] = true;
                     return true;
                 }
 
-                if (퐴(child))
+                if (HasVisibleChildren(child))
                     return true;
             }
 
@@ -327,13 +327,13 @@ namespace ModelBrowser
         }
 
         /// <summary>
-        /// Walks up through _parent, so _parent links must already be set by 퐱(nodes, parent). A
+        /// Walks up through _parent, so _parent links must already be set by PostProcessNodes(nodes, parent). A
         /// root has a null parent and ends the recursion.
         /// </summary>
-        public static bool 퐱(ElemNode node, string text)
+        public static bool ParentsHasKeyword(ElemNode node, string text)
         {
             if (node.Name.ToLower().Contains(text)) return true;
-            if (node._parent != null) return 퐱(node._parent, text);
+            if (node._parent != null) return ParentsHasKeyword(node._parent, text);
             return false;
         }
 
@@ -341,7 +341,7 @@ namespace ModelBrowser
         /// The settings argument is not read; the node set always comes from the current model
         /// entry in App.폶.
         /// </summary>
-        public static ObservableCollection<ElemNode> 퐱(푂 settings)
+        public static ObservableCollection<ElemNode> GetFilteredData(푂 settings)
         {
             var model = App.폶[App.퐨];
             return model.퐘();
@@ -351,31 +351,31 @@ namespace ModelBrowser
         /// Switches to the model currently selected in App and rebuilds the view model. The filter
         /// pass comes first here as well, so visibility is already set when the tree binds.
         /// </summary>
-        public void 퐴()
+        public void RecreateTreeView()
         {
-            퐺 = App.폶[App.퐨];
-            퐱();
-            푠 = new ElementTreeViewModel(퐺.GetRootNodes());
-            DataContext = 푠;
+            docTree = App.폶[App.퐨];
+            FilterTree();
+            viewModel = new ElementTreeViewModel(docTree.GetRootNodes());
+            DataContext = viewModel;
         }
 
-        public void 푝()
+        public void UpdateTreeView()
         {
-            퐱();
+            FilterTree();
         }
 
         /// <summary>
         /// Fills Count only for type nodes that still have zero, so a count that is already set is
         /// never overwritten.
         /// </summary>
-        public void 퐱(ObservableCollection<ElemNode> nodes)
+        public void SetSystemTypeCount(ObservableCollection<ElemNode> nodes)
         {
             foreach (var node in nodes)
             {
                 if (node.Count == 0 && (node.Type == a.af.퐔() || node.Type == a.af.퐴퐓()))
                     node.Count = node.Children.Count;
 
-                퐱(node.Children);
+                SetSystemTypeCount(node.Children);
             }
         }
 
@@ -384,7 +384,7 @@ namespace ModelBrowser
         /// Children are summed before the recursion updates them, so their counts must already be
         /// current. This same walk also sets the _parent links that the search uses.
         /// </summary>
-        public void 퐱(ObservableCollection<ElemNode> nodes, ElemNode parent = null)
+        public void PostProcessNodes(ObservableCollection<ElemNode> nodes, ElemNode parent = null)
         {
             foreach (var node in nodes)
             {
@@ -400,12 +400,12 @@ namespace ModelBrowser
 
                 node._parent = parent;
 
-                퐱(node.Children, node);
+                PostProcessNodes(node.Children, node);
             }
         }
 
         /// <summary>
-        /// Scrolling is deferred to mouse movement: after a filter pass (퐴퐑) the last selected item
+        /// Scrolling is deferred to mouse movement: after a filter pass (justFilteredTree) the last selected item
         /// is brought into view. After an expand, the expanded item is shown from its header once
         /// the last child has been scrolled to.
         /// </summary>
@@ -413,40 +413,40 @@ namespace ModelBrowser
         {
             App.퐾 = false;
             App.푏 = false;
-            if (퐴퐑)
-                if (퐰 != null)
+            if (justFilteredTree)
+                if (selectedTreeItem != null)
                 {
-                    퐰.BringIntoView();
-                    퐴퐑 = false;
-                    if (퐤 != null) 퐤.LayoutUpdated -= ExpandedItem_LayoutUpdated;
-                    퐤 = null;
+                    selectedTreeItem.BringIntoView();
+                    justFilteredTree = false;
+                    if (expandedTreeItem != null) expandedTreeItem.LayoutUpdated -= ExpandedItem_LayoutUpdated;
+                    expandedTreeItem = null;
                 }
 
-            if (퐤 != null && _scrolledToLast)
+            if (expandedTreeItem != null && _scrolledToLast)
             {
                 // The x offset of -1000 pulls the horizontal scroll back to the left edge. The
-                // height 폮 is the item's height before it expanded, so only its header row is
+                // height expandedItemHeight is the item's height before it expanded, so only its header row is
                 // targeted.
-                var area = new Rect(-1000, 0, 퐤.ActualWidth + 1000, 폮);
-                퐤.BringIntoView(area);
-                퐤.LayoutUpdated -= ExpandedItem_LayoutUpdated;
-                퐤 = null;
+                var area = new Rect(-1000, 0, expandedTreeItem.ActualWidth + 1000, expandedItemHeight);
+                expandedTreeItem.BringIntoView(area);
+                expandedTreeItem.LayoutUpdated -= ExpandedItem_LayoutUpdated;
+                expandedTreeItem = null;
             }
         }
 
         private void TreeViewItem_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            퐴푝 = e.Source as TreeViewItem;
-            App.퐯 = 푠.SelectedTreeItem;
+            selectedItem = e.Source as TreeViewItem;
+            App.퐯 = viewModel.SelectedTreeItem;
 
             // Double-clicks act only on 푭-type nodes. The command string chosen depends on whether
             // the node is a view.
-            if (퐴푝 != null && App.퐯 != null && !App.퐾)
+            if (selectedItem != null && App.퐯 != null && !App.퐾)
                 if (App.퐯.Type == a.af.푭())
                 {
-                    푣 = App.퐯.Id;
-                    폱 = a.af.퐴푍();
-                    if (!App.퐯.IsView) 폱 = a.af.퐴푨();
+                    selectedIdInt = App.퐯.Id;
+                    action = a.af.퐴푍();
+                    if (!App.퐯.IsView) action = a.af.퐴푨();
                     _commandRunner.퐱(this);
                 }
         }
@@ -455,14 +455,14 @@ namespace ModelBrowser
         {
             // Only one expand is tracked at a time; nested Expanded events that bubble up from
             // children are ignored until tracking clears.
-            if (퐤 != null) return;
+            if (expandedTreeItem != null) return;
 
-            퐤 = e.Source as TreeViewItem;
-            if (퐤 == null) return;
-            폮 = 퐤.ActualHeight;
+            expandedTreeItem = e.Source as TreeViewItem;
+            if (expandedTreeItem == null) return;
+            expandedItemHeight = expandedTreeItem.ActualHeight;
             _scrolledToLast = false;
-            if (퐤 != null)
-                퐤.LayoutUpdated += ExpandedItem_LayoutUpdated;
+            if (expandedTreeItem != null)
+                expandedTreeItem.LayoutUpdated += ExpandedItem_LayoutUpdated;
             else
                 _scrolledToLast = true;
         }
@@ -470,19 +470,19 @@ namespace ModelBrowser
         /// <summary>
         /// Pushes the parent's check state down to every descendant, including a null state.
         /// </summary>
-        public static void 푝(ElemNode node)
+        public static void SyncChildrenCheckStates(ElemNode node)
         {
             foreach (var child in node.Children)
             {
                 child.IsChecked = node.IsChecked;
-                푝(child);
+                SyncChildrenCheckStates(child);
             }
         }
 
         private void ExpandedItem_LayoutUpdated(object sender, EventArgs e)
         {
             if (_scrolledToLast) return;
-            var item = 퐤;
+            var item = expandedTreeItem;
 
             if (item != null)
             {
@@ -503,19 +503,19 @@ namespace ModelBrowser
         private void TreeViewItem_Selected(object sender, RoutedEventArgs e)
         {
             var item = e.OriginalSource as TreeViewItem;
-            if (item.Visibility == Visibility.Visible) 퐰 = item;
+            if (item.Visibility == Visibility.Visible) selectedTreeItem = item;
         }
 
         private void TreeViewItem_RequestBringIntoView(object sender, RequestBringIntoViewEventArgs e)
         {
             // Automatic bring-into-view on selection or focus is suppressed unless an expand is
             // being tracked, so the tree does not jump.
-            if (퐤 == null) e.Handled = true;
+            if (expandedTreeItem == null) e.Handled = true;
         }
 
         private void CollapseAllButton_Click(object sender, RoutedEventArgs e)
         {
-            foreach (var node in 푠.ElemCollection[0].Children) CollapseNode(node);
+            foreach (var node in viewModel.ElemCollection[0].Children) CollapseNode(node);
         }
 
         private void CollapseNode(ElemNode node)
@@ -527,7 +527,7 @@ namespace ModelBrowser
 
         private void CheckAllButton_Click(object sender, RoutedEventArgs e)
         {
-            var count = 푠.ElemCollection[0].Count;
+            var count = viewModel.ElemCollection[0].Count;
 
             // Checking more than the 폲 threshold of elements needs the user to confirm first.
             if (count > App.폲)
@@ -541,29 +541,29 @@ namespace ModelBrowser
                 if (result == MessageBoxResult.No) return;
             }
 
-            푠.ElemCollection[0].IsChecked = true;
+            viewModel.ElemCollection[0].IsChecked = true;
         }
 
         private void ApplyButton_Click(object sender, RoutedEventArgs e)
         {
-            폱 = a.af.퐴퐗();
+            action = a.af.퐴퐗();
             _commandRunner.퐱(this);
         }
 
         private void RefreshButton_Click(object sender, RoutedEventArgs e)
         {
             App.퐱();
-            퐱();
-            푠.PendingRefresh = false;
+            FilterTree();
+            viewModel.PendingRefresh = false;
         }
 
         private void SearchTextBox_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
-            if (!퐔)
-                if (SearchTextBox.Text.Contains(퐟))
+            if (!textCleared)
+                if (SearchTextBox.Text.Contains(defaultSearchText))
                 {
                     SearchTextBox.Text = a.af.퐣();
-                    퐔 = true;
+                    textCleared = true;
                 }
         }
 
@@ -571,15 +571,15 @@ namespace ModelBrowser
         {
             if (SearchTextBox.Text.Length == 0)
             {
-                SearchTextBox.Text = 퐟;
-                퐔 = false;
+                SearchTextBox.Text = defaultSearchText;
+                textCleared = false;
             }
         }
 
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            퐃 = true;
+            formLoaded = true;
         }
 
 
@@ -608,159 +608,159 @@ namespace ModelBrowser
 
         private void AllScopeRadio_Checked(object sender, RoutedEventArgs e)
         {
-            if (퐴푙.퐱() != 퐕.퐴퐇)
+            if (filter.퐱() != 퐕.퐴퐇)
             {
-                퐴푙.퐱(퐕.퐴퐇);
-                퐱();
+                filter.퐱(퐕.퐴퐇);
+                FilterTree();
             }
         }
 
         private void ViewScopeRadio_Checked(object sender, RoutedEventArgs e)
         {
-            if (퐴푙.퐱() != 퐕.퐴퐚)
+            if (filter.퐱() != 퐕.퐴퐚)
             {
-                퐴푙.퐱(퐕.퐴퐚);
-                퐱();
+                filter.퐱(퐕.퐴퐚);
+                FilterTree();
             }
         }
 
         private void SelectionScopeRadio_Checked(object sender, RoutedEventArgs e)
         {
-            if (퐴푙.퐱() != 퐕.퐴퐂)
+            if (filter.퐱() != 퐕.퐴퐂)
             {
-                퐴푙.퐱(퐕.퐴퐂);
-                퐱();
+                filter.퐱(퐕.퐴퐂);
+                FilterTree();
             }
         }
 
 
         private void AllKindsRadio_Checked(object sender, RoutedEventArgs e)
         {
-            if (퐴푙.퐴() != 푥.퐴퐜)
+            if (filter.퐴() != 푥.퐴퐜)
             {
-                퐴푙.퐱(푥.퐴퐜);
-                퐱();
+                filter.퐱(푥.퐴퐜);
+                FilterTree();
             }
         }
 
         private void ModelKindRadio_Checked(object sender, RoutedEventArgs e)
         {
-            if (퐴푙.퐴() != 푥.퐴퐭)
+            if (filter.퐴() != 푥.퐴퐭)
             {
-                퐴푙.퐱(푥.퐴퐭);
-                퐱();
+                filter.퐱(푥.퐴퐭);
+                FilterTree();
             }
         }
 
 
         private void AnnotationKindRadio_Checked(object sender, RoutedEventArgs e)
         {
-            if (퐴푙.퐴() != 푥.퐴퐞)
+            if (filter.퐴() != 푥.퐴퐞)
             {
-                퐴푙.퐱(푥.퐴퐞);
-                퐱();
+                filter.퐱(푥.퐴퐞);
+                FilterTree();
             }
         }
 
 
         /// <summary>
-        /// Handlers do nothing until Window_Loaded sets 퐃, so selections made while binding do not
+        /// Handlers do nothing until Window_Loaded sets formLoaded, so selections made while binding do not
         /// start a filter pass. A pass runs only when the id actually changes.
         /// </summary>
         private void PhaseComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (퐃)
+            if (formLoaded)
             {
-                var id = 퐺.GetPhaseViewModel().SelectedItem.Id;
+                var id = docTree.GetPhaseViewModel().SelectedItem.Id;
 
-                if (id != 퐅)
+                if (id != phaseId)
                 {
-                    퐴푙.퐱(퐅 = id);
-                    퐱();
+                    filter.퐱(phaseId = id);
+                    FilterTree();
                 }
             }
         }
 
         private void LevelComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (퐃)
+            if (formLoaded)
             {
-                var id = 퐺.GetLevelViewModel().SelectedItem.Id;
+                var id = docTree.GetLevelViewModel().SelectedItem.Id;
 
-                if (id != 폳)
+                if (id != levelId)
                 {
-                    퐴푙.퐴(폳 = id);
-                    퐱();
+                    filter.퐴(levelId = id);
+                    FilterTree();
                 }
             }
         }
 
         private void FilterComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (퐃)
+            if (formLoaded)
             {
-                var id = 퐺.GetFilterViewModel().SelectedItem.Id;
+                var id = docTree.GetFilterViewModel().SelectedItem.Id;
 
-                if (id != 푛)
+                if (id != filterId)
                 {
-                    퐴푙.푝(푛 = id);
-                    퐱();
+                    filter.푝(filterId = id);
+                    FilterTree();
                 }
             }
         }
 
         private void WorksetComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (퐃)
+            if (formLoaded)
             {
-                var id = 퐺.GetWorksetViewModel().SelectedItem.Id;
+                var id = docTree.GetWorksetViewModel().SelectedItem.Id;
 
-                if (id != 퐊)
+                if (id != worksetId)
                 {
-                    퐴푙.퐩(퐊 = id);
-                    퐱();
+                    filter.퐩(worksetId = id);
+                    FilterTree();
                 }
             }
         }
 
         private void OptionComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (퐃)
+            if (formLoaded)
             {
-                var id = 퐺.GetDesignOptionViewModel().SelectedItem.Id;
+                var id = docTree.GetDesignOptionViewModel().SelectedItem.Id;
 
-                if (id != 폺)
+                if (id != optionId)
                 {
-                    퐴푙.퐵(폺 = id);
-                    퐱();
+                    filter.퐵(optionId = id);
+                    FilterTree();
                 }
             }
         }
 
         private void CreatorComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (퐃)
+            if (formLoaded)
             {
-                var id = 퐺.GetCreatorViewModel().SelectedItem.Id;
+                var id = docTree.GetCreatorViewModel().SelectedItem.Id;
 
-                if (id != 푘)
+                if (id != creatorId)
                 {
-                    퐴푙.푧(푘 = id);
-                    퐱();
+                    filter.푧(creatorId = id);
+                    FilterTree();
                 }
             }
         }
 
         private void EditorComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (퐃)
+            if (formLoaded)
             {
-                var id = 퐺.GetEditorViewModel().SelectedItem.Id;
+                var id = docTree.GetEditorViewModel().SelectedItem.Id;
 
-                if (id != 퐎)
+                if (id != editorId)
                 {
-                    퐴푙.푔(퐎 = id);
-                    퐱();
+                    filter.푔(editorId = id);
+                    FilterTree();
                 }
             }
         }
@@ -786,7 +786,7 @@ namespace ModelBrowser
         {
             if (!App.퐀)
             {
-                폱 = a.af.퐴퐼();
+                action = a.af.퐴퐼();
                 _commandRunner.퐱(this);
             }
         }
@@ -795,7 +795,7 @@ namespace ModelBrowser
         {
             if (!App.퐀)
             {
-                폱 = a.af.퐴폷();
+                action = a.af.퐴폷();
                 _commandRunner.퐱(this);
             }
         }
@@ -804,7 +804,7 @@ namespace ModelBrowser
         /// Returns the highest checked nodes: once a node is checked, its descendants are not
         /// visited.
         /// </summary>
-        public static List<ElemNode> 퐴(ObservableCollection<ElemNode> nodes)
+        public static List<ElemNode> GetTopLevelCheckedNodes(ObservableCollection<ElemNode> nodes)
         {
             var result = new List<ElemNode>();
 
@@ -812,7 +812,7 @@ namespace ModelBrowser
                 if (node.IsChecked == true)
                     result.Add(node);
                 else
-                    result.AddRange(퐴(node.Children));
+                    result.AddRange(GetTopLevelCheckedNodes(node.Children));
 
             return result;
         }
@@ -822,8 +822,8 @@ namespace ModelBrowser
             var text = SearchTextBox.Text.Trim().ToLower();
             // The placeholder text counts as an empty search.
             if (text == a.af.퐴푈()) text = a.af.퐣();
-            퐴푙.퐱(text);
-            퐱();
+            filter.퐱(text);
+            FilterTree();
         }
 
         private void SearchTextBox_KeyDown(object sender, KeyEventArgs e)
@@ -839,30 +839,30 @@ namespace ModelBrowser
         }
 
         /// <summary>
-        /// Each combo box is reset to its -1 entry, and 퐃 lets those handlers run their own passes;
-        /// the final 퐱() call covers the settings cleared by 퐑(). Each collection must contain a -1
+        /// Each combo box is reset to its -1 entry, and formLoaded lets those handlers run their own passes;
+        /// the final FilterTree() call covers the settings cleared by 퐑(). Each collection must contain a -1
         /// item, or First throws.
         /// </summary>
         private void ResetButton_Click(object sender, RoutedEventArgs e)
         {
-            퐴푙.퐑();
+            filter.퐑();
             SearchTextBox.Text = a.af.퐴퐺();
-            퐺.GetPhaseViewModel().SelectedItem = 퐺.GetPhaseViewModel().PhaseCollection.First(f => f.Id == -1);
-            퐺.GetLevelViewModel().SelectedItem = 퐺.GetLevelViewModel().LevelCollection.First(f => f.Id == -1);
-            퐺.GetFilterViewModel().SelectedItem = 퐺.GetFilterViewModel().FilterCollection.First(f => f.Id == -1);
+            docTree.GetPhaseViewModel().SelectedItem = docTree.GetPhaseViewModel().PhaseCollection.First(f => f.Id == -1);
+            docTree.GetLevelViewModel().SelectedItem = docTree.GetLevelViewModel().LevelCollection.First(f => f.Id == -1);
+            docTree.GetFilterViewModel().SelectedItem = docTree.GetFilterViewModel().FilterCollection.First(f => f.Id == -1);
 
-            퐺.GetWorksetViewModel().SelectedItem = 퐺.GetWorksetViewModel().WorksetCollection.First(f => f.Id == -1);
-            퐺.GetDesignOptionViewModel().SelectedItem = 퐺.GetDesignOptionViewModel().OptionCollection.First(f => f.Id == -1);
+            docTree.GetWorksetViewModel().SelectedItem = docTree.GetWorksetViewModel().WorksetCollection.First(f => f.Id == -1);
+            docTree.GetDesignOptionViewModel().SelectedItem = docTree.GetDesignOptionViewModel().OptionCollection.First(f => f.Id == -1);
 
-            퐺.GetCreatorViewModel().SelectedItem = 퐺.GetCreatorViewModel().CreatorCollection.First(f => f.Id == -1);
-            퐺.GetEditorViewModel().SelectedItem = 퐺.GetEditorViewModel().EditorCollection.First(f => f.Id == -1);
+            docTree.GetCreatorViewModel().SelectedItem = docTree.GetCreatorViewModel().CreatorCollection.First(f => f.Id == -1);
+            docTree.GetEditorViewModel().SelectedItem = docTree.GetEditorViewModel().EditorCollection.First(f => f.Id == -1);
 
-            퐱();
+            FilterTree();
         }
 
         private void SyncSelectionCheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            if (퐃 && App.퐼 > App.폲)
+            if (formLoaded && App.퐼 > App.폲)
             {
                 var message = string.Format(a.af.퐴퐥(), App.퐼.ToString());
 
