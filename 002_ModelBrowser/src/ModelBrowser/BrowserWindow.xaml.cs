@@ -16,6 +16,7 @@ using ModelBrowser.DataModels;
 using ModelBrowser.ViewModels;
 using Document = Autodesk.Revit.DB.Document;
 using TextBox = System.Windows.Controls.TextBox;
+using TreeScope = ModelBrowser.ViewModels.TreeScope;
 
 namespace ModelBrowser
 {
@@ -89,8 +90,8 @@ namespace ModelBrowser
         public BrowserWindow(UIApplication uiApplication, 퐩 handler, 퐵 commandRunner)
         {
             푂 settings = new 푂();
-            settings.퐱(퐕.퐴퐇);
-            settings.퐱(푥.퐴퐜);
+            settings.퐱(TreeScope.Project);
+            settings.퐱(TreeType.All);
             settings.퐱(-1);
             settings.퐴(-1);
             settings.푝(-1);
@@ -139,8 +140,8 @@ namespace ModelBrowser
             App.폵 = true;
             // The scope lists are fetched once per pass. Null means "no restriction", so NodeIsRequired(node)
             // skips the membership test entirely.
-            visibleIdInts = filter.퐱() == 퐕.퐴퐚 ? App.퐩() : null;
-            selectedIdInts = filter.퐱() == 퐕.퐴퐂 ? App.퐵() : null;
+            visibleIdInts = filter.퐱() == TreeScope.View ? App.퐩() : null;
+            selectedIdInts = filter.퐱() == TreeScope.Selection ? App.퐵() : null;
 
             List<int> typeIds = new List<int>();
             List<int> groupIds = new List<int>();
@@ -236,10 +237,10 @@ namespace ModelBrowser
             if (type == a.af.퐴퐍())
                 return true;
 
-            if (filter.퐴() == 푥.퐴퐭 && !node.IsModel)
+            if (filter.퐴() == TreeType.Model && !node.IsModel)
                 return false;
 
-            if (filter.퐴() == 푥.퐴퐞 && node.IsModel)
+            if (filter.퐴() == TreeType.Annotation && node.IsModel)
                 return false;
 
             if (type == a.af.푭())
@@ -608,27 +609,27 @@ namespace ModelBrowser
 
         private void AllScopeRadio_Checked(object sender, RoutedEventArgs e)
         {
-            if (filter.퐱() != 퐕.퐴퐇)
+            if (filter.퐱() != TreeScope.Project)
             {
-                filter.퐱(퐕.퐴퐇);
+                filter.퐱(TreeScope.Project);
                 FilterTree();
             }
         }
 
         private void ViewScopeRadio_Checked(object sender, RoutedEventArgs e)
         {
-            if (filter.퐱() != 퐕.퐴퐚)
+            if (filter.퐱() != TreeScope.View)
             {
-                filter.퐱(퐕.퐴퐚);
+                filter.퐱(TreeScope.View);
                 FilterTree();
             }
         }
 
         private void SelectionScopeRadio_Checked(object sender, RoutedEventArgs e)
         {
-            if (filter.퐱() != 퐕.퐴퐂)
+            if (filter.퐱() != TreeScope.Selection)
             {
-                filter.퐱(퐕.퐴퐂);
+                filter.퐱(TreeScope.Selection);
                 FilterTree();
             }
         }
@@ -636,18 +637,18 @@ namespace ModelBrowser
 
         private void AllKindsRadio_Checked(object sender, RoutedEventArgs e)
         {
-            if (filter.퐴() != 푥.퐴퐜)
+            if (filter.퐴() != TreeType.All)
             {
-                filter.퐱(푥.퐴퐜);
+                filter.퐱(TreeType.All);
                 FilterTree();
             }
         }
 
         private void ModelKindRadio_Checked(object sender, RoutedEventArgs e)
         {
-            if (filter.퐴() != 푥.퐴퐭)
+            if (filter.퐴() != TreeType.Model)
             {
-                filter.퐱(푥.퐴퐭);
+                filter.퐱(TreeType.Model);
                 FilterTree();
             }
         }
@@ -655,9 +656,9 @@ namespace ModelBrowser
 
         private void AnnotationKindRadio_Checked(object sender, RoutedEventArgs e)
         {
-            if (filter.퐴() != 푥.퐴퐞)
+            if (filter.퐴() != TreeType.Annotation)
             {
-                filter.퐱(푥.퐴퐞);
+                filter.퐱(TreeType.Annotation);
                 FilterTree();
             }
         }

@@ -16,16 +16,17 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Navigation;
+using ModelBrowser.ViewModels;
 
 
 namespace ModelBrowser;
 
 public class BrowserState {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private 퐕 mode;
+    private TreeScope mode;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private 푥 kind;
+    private TreeType kind;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private int index1;
@@ -51,89 +52,89 @@ public class BrowserState {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private string text;
 
-    public 퐕 GetMode() {
+    public TreeScope GetMode() {
         return this.mode;
     }
 
-    public void SetMode(퐕 d) {
-        this.mode = d;
+    public void SetMode(TreeScope value) {
+        this.mode = value;
     }
 
-    public 푥 GetKind() {
+    public TreeType GetKind() {
         return this.kind;
     }
 
-    public void SetKind(푥 d) {
-        this.kind = d;
+    public void SetKind(TreeType value) {
+        this.kind = value;
     }
 
     public int GetIndex1() {
         return this.index1;
     }
 
-    public void SetIndex1(int d) {
-        this.index1 = d;
+    public void SetIndex1(int value) {
+        this.index1 = value;
     }
 
     public int GetIndex2() {
         return this.index2;
     }
 
-    public void SetIndex2(int d) {
-        this.index2 = d;
+    public void SetIndex2(int value) {
+        this.index2 = value;
     }
 
     public int GetIndex3() {
         return this.index3;
     }
 
-    public void SetIndex3(int d) {
-        this.index3 = d;
+    public void SetIndex3(int value) {
+        this.index3 = value;
     }
 
     public int GetIndex4() {
         return this.index4;
     }
 
-    public void SetIndex4(int d) {
-        this.index4 = d;
+    public void SetIndex4(int value) {
+        this.index4 = value;
     }
 
     public int GetIndex5() {
         return this.index5;
     }
 
-    public void SetIndex5(int d) {
-        this.index5 = d;
+    public void SetIndex5(int value) {
+        this.index5 = value;
     }
 
     public int GetIndex6() {
         return this.index6;
     }
 
-    public void SetIndex6(int d) {
-        this.index6 = d;
+    public void SetIndex6(int value) {
+        this.index6 = value;
     }
 
     public int GetIndex7() {
         return this.index7;
     }
 
-    public void SetIndex7(int d) {
-        this.index7 = d;
+    public void SetIndex7(int value) {
+        this.index7 = value;
     }
 
     public string GetText() {
         return this.text;
     }
 
-    public void SetText(string d) {
-        this.text = d;
+    public void SetText(string value) {
+        this.text = value;
     }
 
     public void Reset() {
-        this.SetMode(퐕.퐴퐇);
-        this.SetKind(푥.퐴퐜);
+        this.SetMode(TreeScope.Project);
+        this.SetKind(TreeType.All);
         this.SetIndex1(-1);
         this.SetIndex2(-1);
         this.SetIndex3(-1);
@@ -145,8 +146,8 @@ public class BrowserState {
     }
 
     public BrowserState() {
-        this.SetMode(퐕.퐴퐇);
-        this.SetKind(푥.퐴퐜);
+        this.SetMode(TreeScope.Project);
+        this.SetKind(TreeType.All);
         this.SetIndex1(-1);
         this.SetIndex2(-1);
         this.SetIndex3(-1);
@@ -206,7 +207,7 @@ public class InfoWindow : Window, IComponentConnector {
         this.InitializeComponent();
     }
 
-    private void Hyperlink_RequestNavigate(object d, RequestNavigateEventArgs e) {
+    private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e) {
         폵.푂(e.Uri.ToString());
     }
 
@@ -223,18 +224,18 @@ public class InfoWindow : Window, IComponentConnector {
     [DebuggerNonUserCode]
     [GeneratedCode("PresentationBuildTasks", "8.0.6.0")]
     [EditorBrowsable(EditorBrowsableState.Never)]
-    void IComponentConnector.Connect(int d, object e) {
-        switch (d) {
+    void IComponentConnector.Connect(int connectionId, object target) {
+        switch (connectionId) {
             case 1: {
-                    ((Hyperlink)e).RequestNavigate += this.Hyperlink_RequestNavigate;
+                    ((Hyperlink)target).RequestNavigate += this.Hyperlink_RequestNavigate;
                     break;
                 }
             case 2: {
-                    ((Hyperlink)e).RequestNavigate += this.Hyperlink_RequestNavigate;
+                    ((Hyperlink)target).RequestNavigate += this.Hyperlink_RequestNavigate;
                     break;
                 }
             case 3: {
-                    ((Hyperlink)e).RequestNavigate += this.Hyperlink_RequestNavigate;
+                    ((Hyperlink)target).RequestNavigate += this.Hyperlink_RequestNavigate;
                     break;
                 }
             default: {
