@@ -9,7 +9,7 @@ namespace ModelBrowser.ViewModels
     /// Lists design options and preselects one by id. An empty list makes First throw
     /// InvalidOperationException.
     /// </summary>
-    public class DesignOptionViewModel : 퐑
+    public class DesignOptionViewModel : NotifyPropertyChangedBase
     {
         private bool _docHasDesignOptions;
         private ObservableCollection<DesignOptionItem> _optionCollection;
@@ -21,7 +21,7 @@ namespace ModelBrowser.ViewModels
             {
                 if (value == _docHasDesignOptions) return;
                 _docHasDesignOptions = value;
-                this.퐱(퐩푆());
+                this.OnPropertyChanged(퐩푆());
             }
             get
             {
@@ -35,7 +35,7 @@ namespace ModelBrowser.ViewModels
             {
                 if (value == _optionCollection) return;
                 _optionCollection = value;
-                this.퐱(퐩푗());
+                this.OnPropertyChanged(퐩푗());
             }
             get
             {
@@ -48,7 +48,7 @@ namespace ModelBrowser.ViewModels
             set
             {
                 _selectedItem = value;
-                this.퐱(퐩퐄());
+                this.OnPropertyChanged(퐩퐄());
             }
             get
             {

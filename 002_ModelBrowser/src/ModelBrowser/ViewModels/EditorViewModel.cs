@@ -9,7 +9,7 @@ namespace ModelBrowser.ViewModels
     /// Lists editors and preselects one by id. The list must not be empty, because First throws on
     /// an empty collection.
     /// </summary>
-    public class EditorViewModel : 퐑
+    public class EditorViewModel : NotifyPropertyChangedBase
     {
         private bool _docIsWorkshared;
         private ObservableCollection<EditorItem> _editorCollection;
@@ -21,7 +21,7 @@ namespace ModelBrowser.ViewModels
             {
                 if (value == _docIsWorkshared) return;
                 _docIsWorkshared = value;
-                this.퐱(퐩퐯());
+                this.OnPropertyChanged(퐩퐯());
             }
             get
             {
@@ -47,7 +47,7 @@ namespace ModelBrowser.ViewModels
             set
             {
                 _selectedItem = value;
-                this.퐱(퐩퐄());
+                this.OnPropertyChanged(퐩퐄());
             }
             get
             {

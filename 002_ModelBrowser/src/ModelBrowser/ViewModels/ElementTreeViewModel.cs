@@ -8,7 +8,7 @@ namespace ModelBrowser.ViewModels
     /// Holds the element tree and the document flags shown beside it. The flags are read from App
     /// only once, at construction.
     /// </summary>
-    public class ElementTreeViewModel : 퐑
+    public class ElementTreeViewModel : NotifyPropertyChangedBase
     {
         private int _windowWidth;
         private bool _docIsWorkshared;
@@ -29,7 +29,7 @@ namespace ModelBrowser.ViewModels
             {
                 if (value == _windowWidth) return;
                 _windowWidth = value;
-                this.퐱(퐩폵());
+                this.OnPropertyChanged(퐩폵());
             }
         }
 
@@ -44,7 +44,7 @@ namespace ModelBrowser.ViewModels
             {
                 if (value == _docIsWorkshared) return;
                 _docIsWorkshared = value;
-                this.퐱(퐩퐯());
+                this.OnPropertyChanged(퐩퐯());
             }
         }
 
@@ -59,7 +59,7 @@ namespace ModelBrowser.ViewModels
             {
                 if (value == _docHasOptions) return;
                 _docHasOptions = value;
-                this.퐱(퐩푊());
+                this.OnPropertyChanged(퐩푊());
             }
         }
 
@@ -74,7 +74,7 @@ namespace ModelBrowser.ViewModels
             {
                 if (value == _docHasFilters) return;
                 _docHasFilters = value;
-                this.퐱(퐩퐹());
+                this.OnPropertyChanged(퐩퐹());
             }
         }
 
@@ -89,7 +89,7 @@ namespace ModelBrowser.ViewModels
             {
                 if (value == _pendingRefresh) return;
                 _pendingRefresh = value;
-                this.퐱(퐩푀());
+                this.OnPropertyChanged(퐩푀());
             }
         }
 

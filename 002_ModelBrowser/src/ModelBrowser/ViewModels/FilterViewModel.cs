@@ -9,7 +9,7 @@ namespace ModelBrowser.ViewModels
     /// Lists filters sorted by name and preselects one by id. The input must not be empty, or First
     /// throws.
     /// </summary>
-    public class FilterViewModel : 퐑
+    public class FilterViewModel : NotifyPropertyChangedBase
     {
         private bool _docHasFilters;  
         private ObservableCollection<FilterItem> _filterCollection;
@@ -21,7 +21,7 @@ namespace ModelBrowser.ViewModels
             {
                 if (value == _docHasFilters) return;
                 _docHasFilters = value;
-                this.퐱(퐩퐹());
+                this.OnPropertyChanged(퐩퐹());
             }
             get
             {
@@ -35,7 +35,7 @@ namespace ModelBrowser.ViewModels
             {
                 if (value == _filterCollection) return;
                 _filterCollection = value;
-                this.퐱(퐩퐦());
+                this.OnPropertyChanged(퐩퐦());
             }
             get
             {
@@ -48,7 +48,7 @@ namespace ModelBrowser.ViewModels
             set
             {
                 _selectedItem = value;
-                this.퐱(퐩퐄());
+                this.OnPropertyChanged(퐩퐄());
             }
             get
             {

@@ -9,7 +9,7 @@ namespace ModelBrowser.ViewModels
     /// Lists levels and preselects one by id. An empty list makes First throw
     /// InvalidOperationException.
     /// </summary>
-    public class LevelViewModel : 퐑
+    public class LevelViewModel : NotifyPropertyChangedBase
     {
         private ObservableCollection<LevelItem> _levelCollection;
         private LevelItem _selectedItem;
@@ -20,7 +20,7 @@ namespace ModelBrowser.ViewModels
             {
                 if (value == _levelCollection) return;
                 _levelCollection = value;
-                this.퐱(퐩푞());
+                this.OnPropertyChanged(퐩푞());
             }
             get
             {
@@ -33,7 +33,7 @@ namespace ModelBrowser.ViewModels
             set
             {
                 _selectedItem = value;
-                this.퐱(퐩퐄());
+                this.OnPropertyChanged(퐩퐄());
             }
             get
             {

@@ -9,7 +9,7 @@ namespace ModelBrowser.ViewModels
     /// Lists phases and preselects one by id. An empty list makes First throw
     /// InvalidOperationException.
     /// </summary>
-    public class PhaseViewModel : 퐑
+    public class PhaseViewModel : NotifyPropertyChangedBase
     {
         private ObservableCollection<PhaseItem> _phaseCollection;
         private PhaseItem _selectedItem;
@@ -20,7 +20,7 @@ namespace ModelBrowser.ViewModels
             {
                 if (value == _phaseCollection) return;
                 _phaseCollection = value;
-                this.퐱(퐩푄());
+                this.OnPropertyChanged(퐩푄());
             }
             get
             {
@@ -33,7 +33,7 @@ namespace ModelBrowser.ViewModels
             set
             {
                 _selectedItem = value;
-                this.퐱(퐩퐄());
+                this.OnPropertyChanged(퐩퐄());
             }
             get
             {
