@@ -37,19 +37,19 @@ namespace ModelBrowser.Core
                 // The model is looked up by document title and throws when the title is not in the
                 // dictionary.
                 var model = App.dict[doc.Title];
-                foreach (var sid in App.addElementIdList)
+                foreach (var id in App.addElementIdList)
                 {
                     // Ids that no longer resolve to a parameter filter are skipped.
-                    var field = doc.GetElement(sid) as Autodesk.Revit.DB.ParameterFilterElement;
-                    if (field == null)
+                    var filterElement = doc.GetElement(id) as Autodesk.Revit.DB.ParameterFilterElement;
+                    if (filterElement == null)
                     {
                         continue;
                     }
                     var item = new ModelBrowser.DataModels.FilterItem()
                     {
-                        Id = field.Id.IntegerValue,
-                        Name = field.Name,
-                        CategoryIds = field.GetCategories().Select(d => d.IntegerValue).ToList(),
+                        Id = filterElement.Id.IntegerValue,
+                        Name = filterElement.Name,
+                        CategoryIds = filterElement.GetCategories().Select(categoryId => categoryId.IntegerValue).ToList(),
                         IsSelected = false,
                     };
                     model.GetFilterItems().Add(item);

@@ -9,27 +9,27 @@ namespace ModelBrowser.Core
     /// </summary>
     public class WindowChangeNotifier : RequestHandler<BrowserRequest>
     {
-        public override void Handle(UIApplication uiapp, BrowserRequest fun)
+        public override void Handle(UIApplication uiapp, BrowserRequest request)
         {
             UIDocument uidoc = uiapp.ActiveUIDocument;
             Document doc = uidoc.Document;
             Autodesk.Revit.ApplicationServices.Application app = doc.Application;
-            switch (fun.FunctionName)
+            switch (request.FunctionName)
             {
                 case var value when value == a.af.퐴퐼():
-                    SelectCategoryMethod.SelectNode(fun, uidoc, uiapp, doc);
+                    SelectCategoryMethod.SelectNode(request, uidoc, uiapp, doc);
                     break;
                 case var value when value == a.af.퐴폷():
-                    SelectCategoryMethod.DeselectNode(fun, uidoc, uiapp, doc);
+                    SelectCategoryMethod.DeselectNode(request, uidoc, uiapp, doc);
                     break;
                 case var value when value == a.af.퐴퐗():
-                    SelectCategoryMethod.ClearSelection(fun, uidoc, uiapp, doc);
+                    SelectCategoryMethod.ClearSelection(request, uidoc, uiapp, doc);
                     break;
                 case var value when value == a.af.퐴푨():
-                    SelectCategoryMethod.ShowElement(fun, uidoc, uiapp, doc);
+                    SelectCategoryMethod.ShowElement(request, uidoc, uiapp, doc);
                     break;
                 case var value when value == a.af.퐴푍():
-                    SelectCategoryMethod.OpenView(fun, uidoc, uiapp, doc);
+                    SelectCategoryMethod.OpenView(request, uidoc, uiapp, doc);
                     break;
                 default:
                     break;
@@ -59,13 +59,13 @@ namespace ModelBrowser.Core
         {
             // The data is taken and reset under the lock, then handled outside it so new Raise
             // calls are not blocked while Handle runs.
-            T0 qList;
+            T0 data;
             lock (lockObject)
             {
-                qList = this.pendingData;
+                data = this.pendingData;
                 this.pendingData = default;
             }
-            this.Handle(uiapp, qList); 
+            this.Handle(uiapp, data); 
         }
 
         public string GetName()
@@ -73,11 +73,11 @@ namespace ModelBrowser.Core
             return GetType().Name;
         }
 
-        public void Raise(T0 _data)
+        public void Raise(T0 data)
         {
             lock (lockObject)
             {
-                this.pendingData = _data;
+                this.pendingData = data;
             }
             externalEvent.Raise();
         }

@@ -57,11 +57,11 @@ namespace ModelBrowser.Core
             DocumentModel model = request.Model;
             ElemNode node = request.NodeToDeselect;
             if (node == null) return;
-            var hids = CollectElementIds(node);
+            var nodeIds = CollectElementIds(node);
             // Removes every id belonging to the node and keeps the rest of the selection
             // unchanged.
-            var j = ids.Except(hids).ToList();
-            uidoc.Selection.SetElementIds(j);
+            var remainingIds = ids.Except(nodeIds).ToList();
+            uidoc.Selection.SetElementIds(remainingIds);
 
 
         }
@@ -69,14 +69,14 @@ namespace ModelBrowser.Core
         /// Walks the whole node tree depth-first into one shared list. Only visible nodes of a
         /// single type contribute, but their children are still visited either way.
         /// </summary>
-        public static List<ElementId> CollectElementIds(ElemNode b, List<ElementId> ids = null)
+        public static List<ElementId> CollectElementIds(ElemNode node, List<ElementId> ids = null)
         {
             if (ids == null) ids = new List<ElementId>();
-            if (b.Type == a.af.푭() && b.Visible)
+            if (node.Type == a.af.푭() && node.Visible)
             {
-                ids.Add(new ElementId(b.Id));
+                ids.Add(new ElementId(node.Id));
             }
-            foreach (var child in b.Children)
+            foreach (var child in node.Children)
             {
                 CollectElementIds(child, ids);
             }
@@ -94,9 +94,9 @@ namespace ModelBrowser.Core
             ICollection<ElementId> Ids = new List<ElementId>() { id };
             // The shown element is added to the existing selection. The single-element collection
             // built above is never used.
-            var Ids2 = uiapp.ActiveUIDocument.Selection.GetElementIds();
-            Ids2.Add(id);
-            uidoc.Selection.SetElementIds(Ids2);
+            var selectedIds = uiapp.ActiveUIDocument.Selection.GetElementIds();
+            selectedIds.Add(id);
+            uidoc.Selection.SetElementIds(selectedIds);
             Element element = doc.GetElement(id);
             if (element != null)
             {
@@ -152,8 +152,8 @@ namespace ModelBrowser.Core
         {
             uiApplication = uiapp;
             ElementId id = new ElementId(request.ElementIdValue);
-            Autodesk.Revit.DB.View vv = doc.GetElement(id) as Autodesk.Revit.DB.View;
-            uidoc.RequestViewChange(vv);
+            Autodesk.Revit.DB.View view = doc.GetElement(id) as Autodesk.Revit.DB.View;
+            uidoc.RequestViewChange(view);
         }
         /// <summary>
         /// Answers one message automatically with result 1. A second message only sets a flag
