@@ -12,16 +12,16 @@ namespace ModelBrowser
 
         public string GetContent() => content;
 
-        public void SetContent(string d) => content = d;
+        public void SetContent(string value) => content = value;
 
         public HttpStatusCode GetStatusCode() => statusCode;
 
-        public void SetStatusCode(HttpStatusCode d) => statusCode = d;
+        public void SetStatusCode(HttpStatusCode value) => statusCode = value;
 
-        public ApiResponse(string d, HttpStatusCode e)
+        public ApiResponse(string content, HttpStatusCode statusCode)
         {
-            this.SetContent(d);
-            this.SetStatusCode(e);
+            this.SetContent(content);
+            this.SetStatusCode(statusCode);
         }
     }
 }

@@ -180,28 +180,28 @@ namespace ModelBrowser.DataModels
         /// <summary>
         /// Update count of children
         /// </summary>
-        /// <param name="d"></param>
+        /// <param name="node"></param>
         /// <param name="count"></param>
         /// <returns></returns>
-        public static int LoadCount(ElemNode d, int count = 0)
+        public static int LoadCount(ElemNode node, int count = 0)
         {
-            if (d.Type == Constants.F())
+            if (node.Type == Constants.F())
             {
-                return d.Visible ? 1 : 0;
+                return node.Visible ? 1 : 0;
             }
-            foreach (var c in d.Children)
+            foreach (var child in node.Children)
             {
-                if (!c.Visible)
+                if (!child.Visible)
                 {
                     continue;
                 }
-                if (c.Type == Constants.F())
+                if (child.Type == Constants.F())
                 {
                     count++;
                 }
                 else
                 {
-                    count += LoadCount(c, 0);
+                    count += LoadCount(child, 0);
                 }
             }
             return count;
@@ -210,14 +210,14 @@ namespace ModelBrowser.DataModels
         /// <summary>
         /// Load count and check the children of parents
         /// </summary>
-        /// <param name="d"></param>
-        public static void LoadCount(ElemNode d)
+        /// <param name="node"></param>
+        public static void LoadCount(ElemNode node)
         {
-            d.Count = LoadCount(d, 0);
+            node.Count = LoadCount(node, 0);
 
-            if (d._parent != null)
+            if (node._parent != null)
             {
-                LoadCount(d._parent);
+                LoadCount(node._parent);
             }
         }
 
