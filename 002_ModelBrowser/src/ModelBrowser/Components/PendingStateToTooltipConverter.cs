@@ -7,13 +7,13 @@ namespace ModelBrowser.Components
 {
     class PendingStateToTooltipConverter : IValueConverter
     {
-        static private  string PedingString = ModelBrowserStrings.Values.PendingTooltip();
-        static private string Pending2String = ModelBrowserStrings.Values.PendingTooltipActive();
+        static private  string PendingTooltip = ModelBrowserStrings.Values.PendingTooltip();
+        static private string ActivePendingTooltip = ModelBrowserStrings.Values.PendingTooltipActive();
 
         public object Convert(object value, Type targetType,
             object parameter, System.Globalization.CultureInfo culture)
             {
-                return (bool)value ? Pending2String : PedingString ;
+                return (bool)value ? ActivePendingTooltip : PendingTooltip ;
             }
 
             public object ConvertBack(object value, Type targetType,
